@@ -1,0 +1,93 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Data.Core.Plugins;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using IxlaTo.ViewModels;
+using IxlaTo.Views;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection;
+using System.IO;
+using System.Text.Json;
+
+namespace IxlaTo;
+
+public class App : Application
+{
+	public static MainWindow MainWindow;
+	public static AppSettings Settings = new AppSettings();
+	public static bool IsDebug = false;
+
+	public override void Initialize()
+	{
+		AvaloniaXamlLoader.Load(this);
+	}
+
+	public override async void OnFrameworkInitializationCompleted()
+	{
+		if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+		{
+			BindingPlugins.DataValidators.RemoveAt(0);
+
+			var services = new ServiceCollection();
+			services.AddCommonServices();
+
+			// Configure IoC
+			var provider = services.BuildServiceProvider();
+			Ioc.Default.ConfigureServices(provider);
+
+			var mainViewModel = provider.GetRequiredService<MainWindowViewModel>();
+			var mainWindow = new MainWindow { DataContext = mainViewModel };
+			MainWindow = mainWindow;
+			desktop.MainWindow = mainWindow;
+		}
+
+		Settings.ReadSetting();
+
+		Statics.PrepareFolders();
+
+		base.OnFrameworkInitializationCompleted();
+	}
+}
+
+public class AppSettings
+{
+	public string token { get; set; }
+
+	public string username { get; set; }
+
+	public string password { get; set; }
+
+
+	public string ws_token { get; set; }
+
+	public string ws_username { get; set; }
+
+	public string ws_password { get; set; }
+
+	public bool ws_isPrivate { get; set; }
+
+	public AppSettings()
+	{
+	}
+
+	public void ReadSetting()
+	{
+		string filename = Path.Combine("settings.json");
+		if (File.Exists(filename))
+		{
+			AppSettings appsetting = JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(filename));
+			token = appsetting.token;
+			ws_token = appsetting.ws_token;
+			password = appsetting.password;
+			username = appsetting.username;
+		}
+	}
+
+	public void Save()
+	{
+		string filename = Path.Combine("settings.json");
+		string appsetting = JsonSerializer.Serialize(this);
+		File.WriteAllText(filename, appsetting);
+	}
+}

@@ -1,0 +1,8 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace IxlaTo.ViewModels;
+
+public partial class ViewModelBase : ObservableObject
+{
+	
+}
