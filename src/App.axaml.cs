@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Data.Core.Plugins;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using IxlaTo.ViewModels;
@@ -27,7 +26,8 @@ public class App : Application
 	{
 		if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
 		{
-			BindingPlugins.DataValidators.RemoveAt(0);
+			// The view models load their pages' data as they are built, from the addresses in the settings.
+			Settings.ReadSetting();
 
 			var services = new ServiceCollection();
 			services.AddCommonServices();
@@ -41,8 +41,6 @@ public class App : Application
 			MainWindow = mainWindow;
 			desktop.MainWindow = mainWindow;
 		}
-
-		Settings.ReadSetting();
 
 		Statics.PrepareFolders();
 
@@ -67,6 +65,15 @@ public class AppSettings
 
 	public bool ws_isPrivate { get; set; }
 
+	// Where the outside services are; absent a value, the code's own address stays.
+	public string api_url { get; set; }
+
+	public string translations_url { get; set; }
+
+	public string version_url { get; set; }
+
+	public string qr_generator_url { get; set; }
+
 	public AppSettings()
 	{
 	}
@@ -81,6 +88,11 @@ public class AppSettings
 			ws_token = appsetting.ws_token;
 			password = appsetting.password;
 			username = appsetting.username;
+			api_url = appsetting.api_url;
+			translations_url = appsetting.translations_url;
+			version_url = appsetting.version_url;
+			qr_generator_url = appsetting.qr_generator_url;
+			Statics.plugin_download_url = translations_url ?? Statics.plugin_download_url;
 		}
 	}
 

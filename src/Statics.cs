@@ -42,7 +42,7 @@ public static class Statics
 		try
 		{
 			using var client = new HttpClient();
-			var response = await client.GetAsync("https://translations.example");
+			var response = await client.GetAsync(plugin_download_url);
 			return response.IsSuccessStatusCode; // Checks if the server responds
 		}
 		catch

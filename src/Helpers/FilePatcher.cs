@@ -7,7 +7,6 @@
  * console. Two handlers watch the same output lines and record the last message, a progress value
  * and a success flag on the instance.
  */
-using AvaloniaProgressRing;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -16,7 +16,7 @@ namespace IxlaTo.Services
     public class APIService : IAPIService
     {
         private readonly HttpService _httpService;
-        private readonly string baseUrl = "https://translations-portal.example/api";
+        private readonly string baseUrl = App.Settings.api_url ?? "https://translations-portal.example/api";
 
         public APIService(HttpService httpService)
         {

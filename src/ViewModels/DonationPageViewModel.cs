@@ -68,6 +68,7 @@ public partial class DonationPageViewModel : ViewModelBase
         try
         {
             var message = "Podpora tymu";
+            var qrHost = App.Settings.qr_generator_url ?? "https://api.paylibo.com";
             // Any value other than "cz", including null, selects the SK variant.
             if (country == "cz")
             {
@@ -77,7 +78,7 @@ public partial class DonationPageViewModel : ViewModelBase
                 var currency = "CZK"; // CZK, EUR, USD
                 var bankCode = "2010";
                 var accountNumber = "accountNumber=1234567890";
-                var qrUrl = $"https://api.paylibo.com/paylibo/generator/czech/image?{accountNumber}&bankCode={bankCode}&amount={DonationAmount.ToString()}&currency={currency}&vs=3333&message={message}";
+                var qrUrl = $"{qrHost}/paylibo/generator/czech/image?{accountNumber}&bankCode={bankCode}&amount={DonationAmount.ToString()}&currency={currency}&vs=3333&message={message}";
                 QRCodeImage = qrUrl;
 
             }
@@ -88,7 +89,7 @@ public partial class DonationPageViewModel : ViewModelBase
 
                 // Converts by integer division by 23, so the default 100 CZK becomes 4 EUR and any
                 // amount under 23 becomes 0.
-                var qrUrl = $"https://api.paylibo.com/paylibo/generator/image?iban=CZ0020100000001234567890&bic=FIOBCZPPXXX&amount={(DonationAmount / 23).ToString()}&currency=EUR&message={message}";
+                var qrUrl = $"{qrHost}/paylibo/generator/image?iban=CZ0020100000001234567890&bic=FIOBCZPPXXX&amount={(DonationAmount / 23).ToString()}&currency=EUR&message={message}";
 
                 QRCodeImage = qrUrl;
             }
@@ -110,16 +111,14 @@ public partial class DonationPageViewModel : ViewModelBase
         var clipboard = topLevel?.Clipboard;
         // The clipboard belongs to the top level that hosts the main window; the text is stored
         // under the plain-text format.
-        DataObject dataObject = new DataObject();
-        dataObject.Set(DataFormats.Text, data);
-        await clipboard?.SetDataObjectAsync(dataObject);
+        await clipboard?.SetTextAsync(data);
     }
 
     [RelayCommand]
     private async void GeneratePayPal()
     {
         var url = "https://www.paypal.com/cgi-bin/webscr";
-        url += $"?cmd=_donations&business=paypal@donations.example&lc=CZ&item_name=Podpora tymu&currency_code=CZK&amount={DonationAmount.ToString()}&bn=PP%2dDonationsBF";
+        url += $"?cmd=_donations&business=paypal@donations.example&lc=CZ&item_name=Podpora%20tymu&currency_code=CZK&amount={DonationAmount.ToString()}&bn=PP%2dDonationsBF";
 
         // Windows hands the URL to the shell, Linux to x-www-browser and macOS to open; any other
         // system gets the error dialog instead.

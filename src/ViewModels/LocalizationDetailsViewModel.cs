@@ -241,7 +241,7 @@ public partial class LocalizationDetailsViewModel : ViewModelBase
         // previously shown project.
         LogService.LogItems.Clear();
 
-        Logger(nameof(Manager.Manager), nameof(InitLog), LogLevel.INFO, $"Details pro lokalizaci ke hře {InstallatorService.SelectedProject.name}", null);
+        Logger("Manager", nameof(InitLog), LogLevel.INFO, $"Details pro lokalizaci ke hře {InstallatorService.SelectedProject.name}", null);
    
     }
 
@@ -336,12 +336,12 @@ public partial class LocalizationDetailsViewModel : ViewModelBase
     {
         
 
-        // The project name is kept only when it equals nameof(Manager.Manager); any other value is
-        // replaced by the function name. The timestamp uses day.month.year and a 24-hour time
+        // The project name is kept only when it equals "Manager"; any other value is replaced by the
+        // function name. The timestamp uses day.month.year and a 24-hour time
         // inside # marks.
         LogModel logModel = new LogModel
         {
-            ProjectName = projectName == nameof(Manager.Manager) ? nameof(Manager.Manager) : subOrfunctionName,
+            ProjectName = projectName == "Manager" ? "Manager" : subOrfunctionName,
             Message = MSG,
             LogLevel = logLevel,
             LogLevelMsg = logLevel.ToString(),

@@ -9,7 +9,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using IxlaTo.Models;
-using IxlaTo.Models.GameDetailsModel;
 using IxlaTo.Services;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -74,7 +74,7 @@ public partial class MainWindowViewModel : ViewModelBase
         });
         // Запрос версии с сервера
 
-        string versionUrl = "https://updates.example/manager/version.json";
+        string versionUrl = App.Settings.version_url ?? "https://updates.example/manager/version.json";
 
 
         // Both versions start at 0.0.0, so an empty server body leaves NewVersion at 0.0.0.

@@ -11,7 +11,6 @@ using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Messaging;
 using IxlaTo.Services;
-using IxlaTo.MessageBox;
 using IxlaTo.Enums;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;

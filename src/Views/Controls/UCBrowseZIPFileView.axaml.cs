@@ -5,7 +5,6 @@
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using IxlaTo.ViewModels.Controls;
-using IxlaTo.ViewModels.MainVMs;
 
 namespace IxlaTo.Views.Controls;
 

@@ -1,0 +1,9 @@
+namespace IxlaTo.Enums;
+
+public enum LogLevel
+{
+    INFO,
+    WARNING,
+    ERROR,
+    CRITICAL
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace IxlaTo.Views;
+
+public partial class FaqView : UserControl
+{
+    public FaqView()
+    {
+        InitializeComponent();
+    }
+}
