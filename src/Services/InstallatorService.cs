@@ -121,7 +121,17 @@ public partial class InstallatorService : ObservableObject, IInstallatorService
             ShowProgress(label, p.Percent);
             Log(p.Level, p.Message);
         });
-        var readMe = await run(progress);
+        string readMe;
+        try
+        {
+            readMe = await run(progress);
+        }
+        catch (Exception ex)
+        {
+            // A step that the installer does not catch ends the run; the log says why.
+            Log(LogLevel.ERROR, $"{label} skončila chybou: {ex.Message}", ex);
+            return;
+        }
         if (!string.IsNullOrEmpty(readMe))
             new ReadMeMoreView(SelectedProject.name, readMe).Show(App.MainWindow);
     }

@@ -211,8 +211,6 @@ public partial class LocalizationDetailsViewModel : ViewModelBase
             InstallatorService.IsInstallable = true;
             InstallatorService.IsDownloadable = false;
 
-            InstallatorService.PathToZip = @"D:\Games\others\CZMaker\FakeGame_v2.0.zip";
-            InstallatorService.GameRoot = @"D:\Games\others\FakeGame_Install";
 
           
 

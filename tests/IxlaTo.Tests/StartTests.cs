@@ -14,9 +14,9 @@ public class StartTests
     [AvaloniaFact]
     public async Task MainWindowShowsTheListPageAndItsMenuSwitchesPages()
     {
-        var viewModel = TestHost.Get<MainWindowViewModel>();
+        TestHost.Services();
+        var viewModel = new MainWindowViewModel();
         var window = new MainWindow { DataContext = viewModel };
-        App.MainWindow = window;
         window.Show();
 
         var list = Assert.IsType<LocalizationsViewModel>(viewModel.CurrentPage);

@@ -2,6 +2,8 @@ using Avalonia;
 using Avalonia.Headless;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using IxlaTo;
+using IxlaTo.ViewModels;
+using IxlaTo.Views;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -19,7 +21,8 @@ namespace IxlaTo.Tests;
 /// <summary>
 /// The program as App joins it, under Avalonia's headless platform: settings.json read from the
 /// working folder, pointing at the portal stand-in on a free port, then the services of
-/// AddCommonServices in Ioc.Default. The services are shared, so tests run one at a time.
+/// AddCommonServices in Ioc.Default and the main window. The services are shared, so tests run one
+/// at a time.
 /// </summary>
 public static class TestHost
 {
@@ -52,9 +55,23 @@ public static class TestHost
             App.Settings.ReadSetting();
             var services = new ServiceCollection();
             services.AddCommonServices();
-            Ioc.Default.ConfigureServices(services.BuildServiceProvider());
+            var provider = services.BuildServiceProvider();
+            Ioc.Default.ConfigureServices(provider);
+            App.MainWindow = new MainWindow { DataContext = provider.GetRequiredService<MainWindowViewModel>() };
+            App.MainWindow.Show();
         }
         return Ioc.Default;
+    }
+
+    /// <summary>
+    /// A path in the repository, such as "stubs/sample-game".
+    /// </summary>
+    public static string Repo(string path)
+    {
+        var folder = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(folder.FullName, "IxlaTo.slnx")))
+            folder = folder.Parent;
+        return Path.Combine(folder.FullName, path);
     }
 
     public static T Get<T>() => Services().GetRequiredService<T>();
