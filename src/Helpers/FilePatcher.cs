@@ -100,10 +100,11 @@ namespace IxlaTo.Helpers
                     patcherPath = Path.Combine(Statics.download_temp_folder_root, "patcher.lnx");
                 }
 
-                // A file written this way has no execute bit on Unix-like systems, so chmod +x is
-                // started before the binary can be launched. It runs on every construction, even
-                // when the file already existed.
+                // A file written this way has no execute bit on Unix-like systems, so chmod +x runs,
+                // and is waited for, before the binary can be launched. It runs on every
+                // construction, even when the file already existed.
                 Process proc = Process.Start("chmod", new[] { "+x", patcherPath });
+                proc.WaitForExit();
             }
 
             if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
@@ -121,6 +122,7 @@ namespace IxlaTo.Helpers
                 }
 
                 Process proc = Process.Start("chmod", new[] { "+x", patcherPath });
+                proc.WaitForExit();
             }
 
         }

@@ -87,12 +87,8 @@ public class PortalTests
     [AvaloniaFact]
     public async Task ClickingACardShowsItsDetailsVersionsTeamSizeAndInstallType()
     {
-        var list = await LoadedList();
+        await TestHost.OpenDetails("Witcher Tales");
         var service = TestHost.Get<IInstallatorService>();
-        var main = (MainWindowViewModel)App.MainWindow.DataContext;
-
-        list.SelectedItemCommand.Execute(list.LocalizationList.First(p => p.name == "Witcher Tales"));
-        await TestHost.WaitFor(() => main.CurrentPage is LocalizationDetailsViewModel && App.MainWindow.GetVisualDescendants().OfType<UCProjectDetailsView>().Any(), "the details page");
 
         Assert.Equal([13, 12, 11], service.LocalizationVersions.Select(v => v.id));
         Assert.Equal(12, service.SelectedProjectData.id);
@@ -108,16 +104,14 @@ public class PortalTests
     [AvaloniaFact]
     public async Task OnlyPublicAndOpenBetaProjectsInstallAndPatchVersionsDoNotDownload()
     {
-        var list = await LoadedList();
         var service = TestHost.Get<IInstallatorService>();
-
-        list.SelectedItemCommand.Execute(list.LocalizationList.First(p => p.name == "Bravo Quest"));
-        await TestHost.WaitFor(() => service.SelectedProjectData?.id == 51, "Bravo Quest's version");
+        await TestHost.OpenDetails("Bravo Quest");
+        Assert.Equal(51, service.SelectedProjectData.id);
         Assert.False(service.IsInstallable);
-        Assert.Contains("Lokalizace je stále ve vývoji nebo nemá žádné verze pro stáhnutí.", Texts());
+        await TestHost.WaitFor(() => Texts().Contains("Lokalizace je stále ve vývoji nebo nemá žádné verze pro stáhnutí."), "the still in development text");
 
-        list.SelectedItemCommand.Execute(list.LocalizationList.First(p => p.name == "Dragon Quest Saga"));
-        await TestHost.WaitFor(() => service.SelectedProjectData?.id == 21, "Dragon Quest Saga's version");
+        await TestHost.OpenDetails("Dragon Quest Saga");
+        Assert.Equal(21, service.SelectedProjectData.id);
         Assert.True(service.IsInstallable);
         Assert.False(service.IsDownloadable);
     }

@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Headless;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using IxlaTo;
+using IxlaTo.Services;
 using IxlaTo.ViewModels;
 using IxlaTo.Views;
 using Microsoft.AspNetCore.Builder;
@@ -47,7 +48,7 @@ public static class TestHost
             PortalUrl = portal.Urls.First();
             Statics.application_root = Path.Combine(Root, "app");
             Statics.download_folder = Path.Combine(Statics.application_root, "Downloads");
-            Directory.CreateDirectory(Statics.application_root);
+            Statics.PrepareFolders();
             Directory.SetCurrentDirectory(Root);
             File.WriteAllText("settings.json", $$"""
                 { "api_url": "{{PortalUrl}}/api", "translations_url": "{{PortalUrl}}/", "version_url": "{{PortalUrl}}/manager/version.json", "qr_generator_url": "{{PortalUrl}}" }
@@ -61,6 +62,21 @@ public static class TestHost
             App.MainWindow.Show();
         }
         return Ioc.Default;
+    }
+
+    public static bool Logged(string text) => Get<ILogService>().LogItems.Any(l => l.Message?.Contains(text) == true);
+
+    /// <summary>
+    /// Clicks a card of the list page and waits until its details are loaded.
+    /// </summary>
+    public static async Task OpenDetails(string name)
+    {
+        Services();
+        var list = new LocalizationsViewModel();
+        await WaitFor(() => list.LocalizationList.Any(p => p.name == "Local ZIP File"), "the project list");
+        Get<ILogService>().LogItems.Clear();
+        list.SelectedItemCommand.Execute(list.LocalizationList.First(p => p.name == name));
+        await WaitFor(() => Logged("Details pro lokalizaci ke hře " + name), "the details of " + name);
     }
 
     /// <summary>
@@ -84,7 +100,7 @@ public static class TestHost
         for (var waited = 0; !condition(); waited += 20)
         {
             if (waited > 10000)
-                Assert.Fail("Timed out waiting for " + what);
+                Assert.Fail($"Timed out waiting for {what}; the log: {string.Join(" | ", Get<ILogService>().LogItems.Select(l => l.Message + l.Exception))}");
             await Task.Delay(20);
         }
     }

@@ -1,0 +1,273 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
+using IxlaTo.Enums;
+using IxlaTo.Models;
+using IxlaTo.Services;
+using IxlaTo.ViewModels;
+using IxlaTo.ViewModels.Controls;
+using IxlaTo.Views;
+using IxlaTo.Views.Controls;
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace IxlaTo.Tests;
+
+public class InstallTests
+{
+    private const string Done = "Instalace byla dokončena bez chyb.";
+
+    private static IInstallatorService Service => TestHost.Get<IInstallatorService>();
+
+    private static ILogService Log => TestHost.Get<ILogService>();
+
+    public static string Package(string name) => Path.Combine(AppContext.BaseDirectory, "data", "files", "packages", name);
+
+    /// <summary>
+    /// A fresh copy of stubs/sample-game, the game folder the sample package installs into.
+    /// </summary>
+    public static string GameCopy()
+    {
+        var game = Directory.CreateTempSubdirectory("ixlato-game-").FullName;
+        Statics.CopyDirectory(TestHost.Repo("stubs/sample-game"), game);
+        return game;
+    }
+
+    private static string Read(string game, string file) => File.ReadAllText(Path.Combine(game, file));
+
+    private static bool Logged(string text) => TestHost.Logged(text);
+
+    private static Task OpenDetails(string name) => TestHost.OpenDetails(name);
+
+    /// <summary>
+    /// Presses Instalovat (or another hero button) and waits for the last report.
+    /// </summary>
+    public static async Task Press(Func<UCHeroViewModel, Task> button, string end = "Instalace byla dokončena")
+    {
+        await button(TestHost.Get<UCHeroViewModel>());
+        await TestHost.WaitFor(() => Logged(end), end);
+    }
+
+    /// <summary>
+    /// Writes an Installer.hook beside the program and starts the main window as App does; the
+    /// returned action removes the hook and the standalone state from the shared service.
+    /// </summary>
+    public static async Task<(MainWindowViewModel, MainWindow, Action)> StartStandalone()
+    {
+        TestHost.Services();
+        // At a real start no page is bound to the service yet. Here the version boxes of earlier tests'
+        // pages would drop the hook's version, selected before the hero lists it: let them go first.
+        Service.LocalizationVersions = null;
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        Service.LocalizationVersions = new();
+        var hook = Path.Combine(Statics.application_root, "Installer.hook");
+        File.WriteAllText(hook, JsonSerializer.Serialize(new InstallerModel
+        {
+            title = "Witcher Tales CZ instalátor", name = "Witcher Tales", title_read_me = "<p>Čeština pro Witcher Tales</p>",
+            image_hero = "avares://IxlaTo/Assets/HeroImage.png", image_cover = "avares://IxlaTo/Assets/LocalizationCover.jpg",
+            data_file = Package("witcher_cz.zip"), version = "2.0", release_date = "2026-05-01",
+            buttons = ["Web projektu|https://web.example/witcher"], links = ["https://forum.example/witcher"], tags = ["RPG", "CZ"],
+            install_type = 2, size_mb = 1.5
+        }));
+        var main = new MainWindowViewModel();
+        var window = new MainWindow { DataContext = main };
+        window.Show();
+        await TestHost.WaitFor(() => window.GetVisualDescendants().OfType<UCButtonsView>().Any(), "the standalone page");
+        return (main, window, () =>
+        {
+            window.Close();
+            File.Delete(hook);
+            Service.IsStandaloneInstaller = false;
+            Service.RefButtons.Clear();
+            Service.RefLinks.Clear();
+            Service.Tags.Clear();
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task HookFileStartsTheStandalonePageWhoseInstallUsesTheBundledPackage()
+    {
+        var game = GameCopy();
+        var (main, window, end) = await StartStandalone();
+        try
+        {
+            Assert.IsType<StandaloneLocalizationDetailsViewModel>(main.CurrentPage);
+            await TestHost.WaitFor(() => main.AppTitleOwn == "Witcher Tales CZ instalátor", "the hook's title");
+            var texts = window.GetVisualDescendants().OfType<ContentControl>().Select(c => c.Content as string)
+                .Concat(window.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text)).ToArray();
+            Assert.Contains("Web projektu", texts);
+            Assert.Contains("https://forum.example/witcher", texts);
+            Assert.Contains("RPG", texts);
+            Assert.Contains("Witcher Tales", texts);
+
+            Service.GameRoot = game;
+            await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
+            Assert.Equal("Ahoj, dobrodruhu!\n", Read(game, "data/text.txt"));
+            window.OwnedWindows.Concat(App.MainWindow.OwnedWindows).OfType<ReadMeMoreView>().ToList().ForEach(w => w.Close());
+        }
+        finally
+        {
+            end();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task LocalZipInstallRunsTasksReplacesInsertsPatchesAndWritesAtTheFoundOffset()
+    {
+        var game = GameCopy();
+        await OpenDetails("Local ZIP File");
+        Service.PathToZip = Package("witcher_cz.zip");
+        Service.GameRoot = game;
+
+        await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
+
+        Assert.Equal("resolution=1920x1080\nLANG=EN\nvolume=80\n", Read(game, "cz_backup/game.cfg"));
+        Assert.Equal("Ahoj, dobrodruhu!\n", Read(game, "data/text.txt"));
+        Assert.Equal("font=cz\n", Read(game, "data/cz_font.txt"));
+        Assert.Equal("GAMEDATA v1\nmenu.start=Nová hra\nmenu.options=Nastavení\nmenu.quit=Konec\n", Read(game, "game.bin"));
+        Assert.Equal(Read(TestHost.Repo("stubs/sample-game"), "game.bin"), Read(game, "game.bin.ORIG"));
+        Assert.Equal("resolution=1920x1080\nLANG=CZ\nvolume=80\n", Read(game, "game.cfg"));
+        Assert.Contains(Log.LogItems, l => l.Message.Contains("Data byla nalezena na offsetu 21"));
+
+        // The log panel, the progress bar, the log file and the read-me of the package.
+        await TestHost.WaitFor(() => Service.InstallProgressPercent == 100, "the progress bar at 100");
+        var logger = App.MainWindow.GetVisualDescendants().OfType<UCLoggerView>().Single();
+        Assert.Equal(Log.LogItems.Count, logger.GetVisualDescendants().OfType<ListBox>().Single().ItemCount);
+        Assert.Equal(100, logger.GetVisualDescendants().OfType<ProgressBar>().Single().Value);
+        Assert.Contains(Done, File.ReadAllText(Path.Combine(Statics.application_root, "IxlaTo.log")));
+        var readMe = Assert.Single(App.MainWindow.OwnedWindows.OfType<ReadMeMoreView>());
+        Assert.Equal("Více o projektu Local ZIP File", readMe.Title);
+        readMe.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task APatchOfAnAlteredFileIsReportedAndNothingHappensWithoutAGameFolder()
+    {
+        var game = GameCopy();
+        File.WriteAllText(Path.Combine(game, "game.bin"), "GAMEDATA v1 modded\n");
+        await OpenDetails("Local ZIP File");
+        Service.PathToZip = Package("witcher_cz.zip");
+        Service.GameRoot = game;
+
+        await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), "Instalace byla dokončena s 1 chybami");
+
+        Assert.Contains(Log.LogItems, l => l.LogLevel == LogLevel.ERROR && l.Message.Contains("Soubor game.bin neodpovídá originálnímu souboru"));
+        Assert.Equal("GAMEDATA v1 modded\n", Read(game, "game.bin"));
+        Assert.False(File.Exists(Path.Combine(game, "game.bin.ORIG")));
+        App.MainWindow.OwnedWindows.OfType<ReadMeMoreView>().ToList().ForEach(w => w.Close());
+
+        var untouched = GameCopy();
+        Service.GameRoot = "";
+        Log.LogItems.Clear();
+        await TestHost.Get<UCHeroViewModel>().InstallPluginCommand.ExecuteAsync(null);
+        await TestHost.Get<UCHeroViewModel>().UnInstallPluginCommand.ExecuteAsync(null);
+        Assert.Equal(2, Log.LogItems.Count(l => l.LogLevel == LogLevel.ERROR && l.Message == "Nejdříve vyber cestu ke hře."));
+        Assert.Equal(Read(TestHost.Repo("stubs/sample-game"), "game.bin"), Read(untouched, "game.bin"));
+    }
+
+    [AvaloniaFact]
+    public async Task UninstallRunsThePackageThroughTheUninstallerAndReportsEachStep()
+    {
+        var game = GameCopy();
+        await OpenDetails("Local ZIP File");
+        Service.PathToZip = Package("witcher_cz.zip");
+        Service.GameRoot = game;
+        await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
+        App.MainWindow.OwnedWindows.OfType<ReadMeMoreView>().ToList().ForEach(w => w.Close());
+        Log.LogItems.Clear();
+
+        Service.PathToZip = Package("witcher_cz_uninstall.zip");
+        await Press(hero => hero.UnInstallPluginCommand.ExecuteAsync(null), Done);
+
+        Assert.Contains(Log.LogItems, l => l.Message == "(1:MOVE_FILE) Soubor ./game.bin.ORIG byl přesunut na ./game.bin.");
+        Assert.Contains(Log.LogItems, l => l.Message == "Soubor data/text.txt byl úspěšně nahrazen.");
+        var original = TestHost.Repo("stubs/sample-game");
+        string[] Files(string folder) => Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(folder, f) + "=" + File.ReadAllText(f)).Order().ToArray();
+        Assert.Equal(Files(original), Files(game));
+    }
+
+    [AvaloniaFact]
+    public async Task OnlineProjectDownloadsWithCredentialsAndInstallsAfterDownloading()
+    {
+        var game = GameCopy();
+        await OpenDetails("Witcher Tales");
+        var saved = Path.Combine(Statics.download_folder, "WitcherTales_1.1.zip");
+        File.Delete(saved);
+
+        var password = Statics.plugin_download_password;
+        Statics.plugin_download_password = "wrong";
+        try
+        {
+            Assert.False(await Service.DownloadAndSaveFile(true));
+        }
+        finally
+        {
+            Statics.plugin_download_password = password;
+        }
+        Assert.Contains(Log.LogItems, l => l.LogLevel == LogLevel.ERROR && l.Message.Contains("Unauthorized"));
+        Assert.False(File.Exists(saved));
+
+        await Press(hero => hero.DownloadAndSaveFileCommand.ExecuteAsync("True"), "Lokalizace byla stažena");
+        Assert.Equal(File.ReadAllBytes(Package("witcher_cz.zip")), File.ReadAllBytes(saved));
+        await TestHost.WaitFor(() => Service.InstallProgress == "Stahování.. (100%)", "the download's progress");
+
+        File.Delete(saved);
+        Service.GameRoot = game;
+        await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
+        Assert.True(File.Exists(saved));
+        Assert.Equal("Ahoj, dobrodruhu!\n", Read(game, "data/text.txt"));
+        App.MainWindow.OwnedWindows.OfType<ReadMeMoreView>().ToList().ForEach(w => w.Close());
+    }
+
+    [AvaloniaFact]
+    public async Task ReadMeButtonOpensTheTutorialAndTheSideBarToggles()
+    {
+        await OpenDetails("Witcher Tales");
+        await TestHost.WaitFor(() => App.MainWindow.GetVisualDescendants().OfType<SplitView>().Count() == 1, "the details page");
+
+        var showing = TestHost.Get<UCProjectDetailsViewModel>().ShowReadMeCommand.ExecuteAsync(null);
+        var readMe = Assert.Single(App.MainWindow.OwnedWindows.OfType<ReadMeMoreView>());
+        Assert.Equal("Čti více o Witcher Tales", readMe.FindControl<TextBlock>("txtGameName").Text);
+        Assert.Contains("klikni na <b>Instalovat</b>", readMe.FindControl<TheArtOfDev.HtmlRenderer.Avalonia.HtmlPanel>("txtHtmlContent").Text);
+        readMe.Close();
+        await showing;
+
+        var pane = App.MainWindow.GetVisualDescendants().OfType<SplitView>().Single();
+        var toggle = App.MainWindow.GetVisualDescendants().OfType<Button>().Single(b => ToolTip.GetTip(b) as string == "Zavře Project info blok.");
+        toggle.Command.Execute(null);
+        Assert.False(pane.IsPaneOpen);
+        toggle.Command.Execute(null);
+        Assert.True(pane.IsPaneOpen);
+    }
+
+    [AvaloniaFact]
+    public async Task WriteBinaryTasksWriteLittleEndianValuesAtFixedOffsetsAndSizeVariables()
+    {
+        var game = Directory.CreateTempSubdirectory("ixlato-game-").FullName;
+        File.WriteAllBytes(Path.Combine(game, "data.bin"), new byte[16]);
+        var package = Path.Combine(game, "..", Path.GetFileName(game) + ".zip");
+        using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(zip.CreateEntry("INSTALL_INSTRUCTIONS.json").Open()))
+            writer.Write("""
+                { "pre_tasks": [], "modd_files": [], "post_tasks": [
+                  { "priority": 1, "command": "write_binary_int32", "source": "./data.bin", "target": "0", "extra": "258" },
+                  { "priority": 2, "command": "write_binary_bytes", "source": "./data.bin", "target": "4", "extra": "CAFE" },
+                  { "priority": 3, "command": "write_binary_wstring", "source": "./data.bin", "target": "6", "extra": "Ok" },
+                  { "priority": 4, "command": "size_file", "source": "./data.bin", "target": "|size|", "extra": "" },
+                  { "priority": 5, "command": "write_binary_uint16", "source": "./data.bin", "target": "|size|", "extra": "65535" } ] }
+                """);
+        await OpenDetails("Local ZIP File");
+        Service.PathToZip = package;
+        Service.GameRoot = game;
+
+        await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
+
+        Assert.Equal(new byte[] { 2, 1, 0, 0, 0xCA, 0xFE, (byte)'O', 0, (byte)'k', 0, 0, 0, 0, 0, 0, 0, 0xFF, 0xFF }, File.ReadAllBytes(Path.Combine(game, "data.bin")));
+    }
+}
