@@ -67,8 +67,9 @@ namespace IxlaTo.ViewModels
         private void LoadZipData(InstallerModel data)
         {
             // UCHeroViewModel reads this flag to turn off downloading and to offer the bundled
-            // version.
+            // version, which can always be installed.
             InstallatorService.IsStandaloneInstaller = true;
+            InstallatorService.IsInstallable = true;
 
             try
             {

@@ -107,7 +107,10 @@ public class InstallTests
             Assert.Contains("Witcher Tales", texts);
 
             Service.GameRoot = game;
-            await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
+            var install = window.GetVisualDescendants().OfType<Button>().Single(b => ToolTip.GetTip(b) as string == "Běžná instalace bude zahájena....");
+            Assert.True(install.IsEffectivelyVisible);
+            install.Command.Execute(null);
+            await TestHost.WaitFor(() => Logged(Done), "the install");
             Assert.Equal("Ahoj, dobrodruhu!\n", Read(game, "data/text.txt"));
             window.OwnedWindows.Concat(App.MainWindow.OwnedWindows).OfType<ReadMeMoreView>().ToList().ForEach(w => w.Close());
         }
