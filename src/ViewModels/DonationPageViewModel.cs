@@ -146,7 +146,7 @@ public partial class DonationPageViewModel : ViewModelBase
                 $"Nepodporovaný OS. :( Prosím použij Bankovní účet.", 
                 ButtonEnum.Ok,
                 Icon.Error,
-                WindowStartupLocation.CenterOwner).ShowAsync();
+                windowStartupLocation: WindowStartupLocation.CenterOwner).ShowAsync();
         }
     }
 }

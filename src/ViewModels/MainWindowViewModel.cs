@@ -121,7 +121,7 @@ public partial class MainWindowViewModel : ViewModelBase
                        $"Je dostupná nová verze {NewVersion.major}.{NewVersion.minor}.{NewVersion.patch} ke stáhnuti! Chcete aktualizovat aplikaci?",
                        MsBox.Avalonia.Enums.ButtonEnum.YesNo,
                        MsBox.Avalonia.Enums.Icon.Setting,
-                       Avalonia.Controls.WindowStartupLocation.CenterOwner
+                       windowStartupLocation: Avalonia.Controls.WindowStartupLocation.CenterOwner
                        );
 
                         // Ждём ответ пользователя прежде чем продолжить
@@ -244,7 +244,7 @@ public partial class MainWindowViewModel : ViewModelBase
 
  {ex.Message}",
                    MsBox.Avalonia.Enums.ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error,
-                   Avalonia.Controls.WindowStartupLocation.CenterOwner);
+                   windowStartupLocation: Avalonia.Controls.WindowStartupLocation.CenterOwner);
         if (App.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop)
         {
             var result = await box.ShowWindowAsync();
