@@ -45,6 +45,17 @@ public class InstallTests
     private static Task OpenDetails(string name) => TestHost.OpenDetails(name);
 
     /// <summary>
+    /// Opens the Local ZIP File page and chooses the package and the game folder, as its two browse
+    /// buttons do.
+    /// </summary>
+    private static async Task LocalZip(string package, string game)
+    {
+        await OpenDetails("Local ZIP File");
+        Service.PathToZip = package;
+        Service.GameRoot = game;
+    }
+
+    /// <summary>
     /// Presses Instalovat (or another hero button) and waits for the last report.
     /// </summary>
     public static async Task Press(Func<UCHeroViewModel, Task> button, string end = "Instalace byla dokončena")
@@ -105,6 +116,8 @@ public class InstallTests
             Assert.Contains("https://forum.example/witcher", texts);
             Assert.Contains("RPG", texts);
             Assert.Contains("Witcher Tales", texts);
+            Assert.Contains($"{1.5:0.##} MB", texts);
+            Assert.Contains("Replace", texts);
 
             Service.GameRoot = game;
             var install = window.GetVisualDescendants().OfType<Button>().Single(b => ToolTip.GetTip(b) as string == "Běžná instalace bude zahájena....");
@@ -124,9 +137,7 @@ public class InstallTests
     public async Task LocalZipInstallRunsTasksReplacesInsertsPatchesAndWritesAtTheFoundOffset()
     {
         var game = GameCopy();
-        await OpenDetails("Local ZIP File");
-        Service.PathToZip = Package("witcher_cz.zip");
-        Service.GameRoot = game;
+        await LocalZip(Package("witcher_cz.zip"), game);
 
         await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
 
@@ -144,6 +155,7 @@ public class InstallTests
         Assert.Equal(Log.LogItems.Count, logger.GetVisualDescendants().OfType<ListBox>().Single().ItemCount);
         Assert.Equal(100, logger.GetVisualDescendants().OfType<ProgressBar>().Single().Value);
         Assert.Contains(Done, File.ReadAllText(Path.Combine(Statics.application_root, "IxlaTo.log")));
+        Assert.All(Log.LogItems, l => Assert.Matches(@"^# \d\d\.\d\d\.\d{4} \d\d:\d\d:\d\d #$", l.TimeStamp));
         var readMe = Assert.Single(App.MainWindow.OwnedWindows.OfType<ReadMeMoreView>());
         Assert.Equal("Více o projektu Local ZIP File", readMe.Title);
         readMe.Close();
@@ -154,13 +166,14 @@ public class InstallTests
     {
         var game = GameCopy();
         File.WriteAllText(Path.Combine(game, "game.bin"), "GAMEDATA v1 modded\n");
-        await OpenDetails("Local ZIP File");
-        Service.PathToZip = Package("witcher_cz.zip");
-        Service.GameRoot = game;
+        await LocalZip(Package("witcher_cz.zip"), game);
 
         await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), "Instalace byla dokončena s 1 chybami");
 
         Assert.Contains(Log.LogItems, l => l.LogLevel == LogLevel.ERROR && l.Message.Contains("Soubor game.bin neodpovídá originálnímu souboru"));
+        var icon = (Avalonia.Data.Converters.IValueConverter)App.Current.Resources["IntLoggerToImageConverter"];
+        Assert.Equal("fa-solid fa-circle-xmark", icon.Convert(LogLevel.ERROR, typeof(string), null, null));
+        Assert.Equal(Avalonia.Media.Brushes.Red, icon.Convert(LogLevel.ERROR, typeof(object), "color", null));
         Assert.Equal("GAMEDATA v1 modded\n", Read(game, "game.bin"));
         Assert.False(File.Exists(Path.Combine(game, "game.bin.ORIG")));
         App.MainWindow.OwnedWindows.OfType<ReadMeMoreView>().ToList().ForEach(w => w.Close());
@@ -178,9 +191,7 @@ public class InstallTests
     public async Task UninstallRunsThePackageThroughTheUninstallerAndReportsEachStep()
     {
         var game = GameCopy();
-        await OpenDetails("Local ZIP File");
-        Service.PathToZip = Package("witcher_cz.zip");
-        Service.GameRoot = game;
+        await LocalZip(Package("witcher_cz.zip"), game);
         await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
         App.MainWindow.OwnedWindows.OfType<ReadMeMoreView>().ToList().ForEach(w => w.Close());
         Log.LogItems.Clear();
@@ -265,9 +276,7 @@ public class InstallTests
                   { "priority": 4, "command": "size_file", "source": "./data.bin", "target": "|size|", "extra": "" },
                   { "priority": 5, "command": "write_binary_uint16", "source": "./data.bin", "target": "|size|", "extra": "65535" } ] }
                 """);
-        await OpenDetails("Local ZIP File");
-        Service.PathToZip = package;
-        Service.GameRoot = game;
+        await LocalZip(package, game);
 
         await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
 

@@ -1,6 +1,7 @@
 using AsyncImageLoader;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Media;
 using Avalonia.VisualTree;
 using IxlaTo.Models;
 using IxlaTo.Services;
@@ -34,7 +35,10 @@ public class PortalTests
         var window = new Window { Content = new LocalizationsView { DataContext = list } };
         window.Show();
         await TestHost.WaitFor(() => window.GetVisualDescendants().OfType<PluginCard>().Count() == 5, "the cards");
-        var cover = window.GetVisualDescendants().OfType<PluginCard>().First().GetVisualDescendants().OfType<Image>().First();
+        var card = window.GetVisualDescendants().OfType<PluginCard>().First();
+        Assert.Contains(card.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "VEŘEJNÁ VERZE");
+        Assert.Equal(Colors.Green, ((ISolidColorBrush)card.GetVisualDescendants().OfType<ProgressBar>().First().Foreground).Color);
+        var cover = card.GetVisualDescendants().OfType<Image>().First();
         Assert.Equal($"{TestHost.PortalUrl}/images/witcher.png", ImageLoader.GetSource(cover));
         await TestHost.WaitFor(() => cover.Source != null, "the cover from the portal");
         window.Close();
@@ -112,6 +116,7 @@ public class PortalTests
 
         await TestHost.OpenDetails("Dragon Quest Saga");
         Assert.Equal(21, service.SelectedProjectData.id);
+        await TestHost.WaitFor(() => Texts().Contains("2 GB"), "the size in gigabytes");
         Assert.True(service.IsInstallable);
         Assert.False(service.IsDownloadable);
     }
