@@ -1,6 +1,6 @@
 /*
  * Streams one add-on package from the plugin server into the download folder. It uses HTTP Basic
- * credentials from Statics and reports percent progress as chunks arrive.
+ * credentials from Statics, reports percent progress as chunks arrive and gives the saved file's path.
  */
 using IxlaTo.Models;
 using System;
@@ -15,7 +15,7 @@ namespace IxlaTo.Helpers
 {
     public class PluginDownloader
     {
-        public async Task DownloadFilesWithProgressAsync(string download_link, string fileName, IProgress<(string URL, double Percent)> progress, CancellationToken cancellationToken = default)
+        public async Task<string> DownloadFilesWithProgressAsync(string download_link, string fileName, IProgress<(string URL, double Percent)> progress, CancellationToken cancellationToken = default)
         {
             using HttpClient client = new();
 
@@ -66,6 +66,7 @@ namespace IxlaTo.Helpers
                     progress.Report((url, percent));
                 }
             }
+            return destinationPath;
         }
     }
 }

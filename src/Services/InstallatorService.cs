@@ -6,7 +6,6 @@ using IxlaTo.Views;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Threading.Tasks;
 
 namespace IxlaTo.Services;
@@ -57,8 +56,7 @@ public partial class InstallatorService : ObservableObject, IInstallatorService
         var progress = new Progress<(string URL, double Percent)>(p => ShowProgress("Stahování", (int)p.Percent));
         try
         {
-            await new PluginDownloader().DownloadFilesWithProgressAsync(SelectedProjectData.file_path, fileName, progress);
-            var path = Path.Combine(Statics.download_folder, Statics.ReplaceInvalidFileNameChars(fileName));
+            var path = await new PluginDownloader().DownloadFilesWithProgressAsync(SelectedProjectData.file_path, fileName, progress);
             Log(LogLevel.INFO, $"Lokalizace byla stažena do {path}.");
             return (true, path);
         }
@@ -82,29 +80,28 @@ public partial class InstallatorService : ObservableObject, IInstallatorService
         return downloaded;
     }
 
-    /// <summary>
-    /// An online project is downloaded first; a local ZIP or a standalone installer uses PathToZip.
-    /// </summary>
     public async Task InstallLocalization()
     {
-        if (!IsLocalInstaller && !IsStandaloneInstaller)
-            await DownloadAndSaveFile(false);
-        else if (HasGameRoot())
-            await Install(PathToZip);
+        if (HasGameRoot() && await Package() is { } package)
+            await Install(package);
     }
 
     public async Task UnInstallLocalization()
     {
-        if (!HasGameRoot())
-            return;
-        var package = PathToZip;
-        if (!IsLocalInstaller && !IsStandaloneInstaller)
-        {
-            (var downloaded, package) = await DownloadLocalization();
-            if (!downloaded)
-                return;
-        }
-        await Apply("Odinstalace", progress => new PluginUnInstaller(GameRoot).InstallLocalization(package, SelectedProjectData.install_type, GameRoot, progress));
+        if (HasGameRoot() && await Package() is { } package)
+            await Apply("Odinstalace", progress => new PluginUnInstaller(GameRoot).InstallLocalization(package, SelectedProjectData.install_type, GameRoot, progress));
+    }
+
+    /// <summary>
+    /// A local ZIP or a standalone installer uses PathToZip; an online project's package is downloaded
+    /// first. Null when that download failed.
+    /// </summary>
+    private async Task<string> Package()
+    {
+        if (IsLocalInstaller || IsStandaloneInstaller)
+            return PathToZip;
+        var (downloaded, package) = await DownloadLocalization();
+        return downloaded ? package : null;
     }
 
     private Task Install(string package) =>

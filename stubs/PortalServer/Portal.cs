@@ -28,7 +28,6 @@ public static class Portal
         var app = WebApplication.CreateBuilder(args).Build();
         var data = Path.Combine(AppContext.BaseDirectory, "data");
         JsonNode Read(string name) => JsonNode.Parse(File.ReadAllText(Path.Combine(data, name)))!;
-        JsonArray Where(JsonArray items, Func<JsonNode, bool> keep) => new(items.Where(i => keep(i!)).Select(i => i!.DeepClone()).ToArray());
 
         app.MapGet("/", () => "ok");
         app.MapGet("/api/tenants", () => Results.Json(Read("tenants.json")));
@@ -45,7 +44,8 @@ public static class Portal
                 ["data"] = new JsonArray(all.Skip((current - 1) * PageSize).Take(PageSize).Select(p => p!.DeepClone()).ToArray())
             });
         });
-        app.MapGet("/api/uploads", (int game_id) => Results.Json(Where(Read("uploads.json").AsArray(), u => (int)u["game_id"]! == game_id)));
+        app.MapGet("/api/uploads", (int game_id) =>
+            Results.Json(new JsonArray(Read("uploads.json").AsArray().Where(u => (int)u!["game_id"]! == game_id).Select(u => u!.DeepClone()).ToArray())));
         app.MapGet("/api/get-faqs", () => Results.Json(Read("faqs.json")));
         app.MapGet("/manager/version.json", () => Results.Json(Read("version.json")));
 
