@@ -308,8 +308,8 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         // Progress text and percent are reset before the details load, so a new project does not
         // show the previous install's progress.
-        InstallatorService.InstallProgress = $"Idle(Nečinný).. ({InstallatorService.InstallProgressPercent}%)";
         InstallatorService.InstallProgressPercent = 0;
+        InstallatorService.InstallProgress = $"Idle(Nečinný).. ({InstallatorService.InstallProgressPercent}%)";
         // The shared details view model is reloaded with the selected project rather than
         // recreated.
         if (Pages[1] is LocalizationDetailsViewModel localizationDetailsView)

@@ -237,6 +237,9 @@ public class InstallTests
         Assert.True(File.Exists(saved));
         Assert.Equal("Ahoj, dobrodruhu!\n", Read(game, "data/text.txt"));
         App.MainWindow.OwnedWindows.OfType<ReadMeMoreView>().ToList().ForEach(w => w.Close());
+        // A project opened after an install shows no progress of it.
+        await OpenDetails("Dragon Quest Saga");
+        Assert.Equal("Idle(Nečinný).. (0%)", Service.InstallProgress);
     }
 
     [AvaloniaFact]
