@@ -86,6 +86,9 @@ public class AppSettings
 			AppSettings appsetting = JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(filename));
 			token = appsetting.token;
 			ws_token = appsetting.ws_token;
+			ws_username = appsetting.ws_username;
+			ws_password = appsetting.ws_password;
+			ws_isPrivate = appsetting.ws_isPrivate;
 			password = appsetting.password;
 			username = appsetting.username;
 			api_url = appsetting.api_url;

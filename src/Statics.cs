@@ -93,11 +93,11 @@ public static class Statics
 				string my_user_profile_path = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 				return pathIn.Replace(variable_name_in, my_user_profile_path);
 			case "MY_DOCUMENTS":
-				return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+				return pathIn.Replace(variable_name_in, Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
 			case "WINDOWS_DIR":
-				return Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+				return pathIn.Replace(variable_name_in, Environment.GetFolderPath(Environment.SpecialFolder.Windows));
 			case "MY_FAVORITES":
-				return Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
+				return pathIn.Replace(variable_name_in, Environment.GetFolderPath(Environment.SpecialFolder.Favorites));
 			default:
 				return pathIn;
 		}
@@ -272,7 +272,7 @@ public static class Statics
 	}
 	public static SolidColorPaint GetProjectStateSolidColorPaint(int percent)
 	{
-		if (percent > 0 && percent <= 30)
+		if (percent >= 0 && percent <= 30)
 		{
 			return new SolidColorPaint(SKColors.Red);
 		}
@@ -346,8 +346,8 @@ public static class Statics
 			// Split the path into its individual components
 			var components = path.Split(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
 
-			// Combine the components using the Path.Combine method
-			path = Path.Combine(components);
+			// Join the components with the platform's separator, keeping the root
+			path = string.Join(Path.DirectorySeparatorChar, components);
 
 			// Normalize the resulting path
 			path = Path.GetFullPath(path);
@@ -385,7 +385,7 @@ public static class Statics
 		foreach (FileInfo file in dir.GetFiles())
 		{
 			string targetFilePath = Path.Combine(destinationDir, file.Name);
-			file.CopyTo(targetFilePath);
+			file.CopyTo(targetFilePath, true);
 		}
 
 		// If recursive and copying subdirectories, recursively call this method

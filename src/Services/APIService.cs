@@ -38,9 +38,9 @@ namespace IxlaTo.Services
         public async Task<List<TenantData>> Tenants()
         {
             // The tenants endpoint wraps its list in a data property, so only that list is
-            // returned.
+            // returned; a failed request gives an empty list.
             var response_ = await _httpService.Get<Tenants>($"{baseUrl}/tenants");
-            return response_.data;
+            return response_?.data ?? [];
         }
 
         public async Task<List<ProjectData>> ProjectDatas(int gameId)
@@ -51,10 +51,9 @@ namespace IxlaTo.Services
 
         public async Task<List<Project>> Projects()
         {
+            List<Project> all_projects = new();
             try
             {
-                List<Project> all_projects = new();
-
                 var response = await _httpService.Get<Projects>($"{baseUrl}/projects?page=1");
 
                 all_projects.AddRange(response.data);
@@ -76,9 +75,9 @@ namespace IxlaTo.Services
             }
             catch (Exception)
             {
-                // Any exception, including one partway through paging, discards the pages already
-                // gathered and returns an empty list.
-                return [];
+                // Any exception, including one partway through paging, returns the pages already
+                // gathered, or an empty list when the first page failed.
+                return all_projects;
             }
         }
     }

@@ -133,11 +133,11 @@ public partial class DonationPageViewModel : ViewModelBase
         }
         else if(RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
         {
-            Process.Start("x-www-browser", url);
+            using var process = Process.Start("x-www-browser", url);
         }
         else if(RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
         {
-            Process.Start("open", url);
+            using var process = Process.Start("open", url);
         }
         else
         {

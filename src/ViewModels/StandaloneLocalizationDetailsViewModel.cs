@@ -70,6 +70,9 @@ namespace IxlaTo.ViewModels
             // version, which can always be installed.
             InstallatorService.IsStandaloneInstaller = true;
             InstallatorService.IsInstallable = true;
+            InstallatorService.RefButtons.Clear();
+            InstallatorService.RefLinks.Clear();
+            InstallatorService.Tags.Clear();
 
             try
             {
@@ -95,11 +98,11 @@ namespace IxlaTo.ViewModels
             }
 
             string content = data.title_read_me;
-            // The readme text is read from a file only when it starts with "./" and that relative
-            // path exists. Otherwise the string itself is used as the readme.
-            if (data.title_read_me.StartsWith("./") && File.Exists(data.title_read_me))
+            // The readme text is read from a file only when it starts with "./" and that path,
+            // relative to the application root, exists. Otherwise the string itself is used as the readme.
+            if (data.title_read_me.StartsWith("./") && File.Exists(Path.Combine(Statics.application_root, data.title_read_me)))
             {
-                content = File.ReadAllText(data.title_read_me);
+                content = File.ReadAllText(Path.Combine(Statics.application_root, data.title_read_me));
             }
 
             //Selected project
@@ -124,12 +127,12 @@ namespace IxlaTo.ViewModels
                 id = 99999,
                 exe_name = "",
                 version = data.version ?? "1.0",
-                updated_at = DateTime.Parse(data.release_date),
+                updated_at = DateTime.TryParse(data.release_date, out var releaseDate) ? releaseDate : default,
                 install_type = (InstallType)data.install_type,
                 size = data.size_mb
             };
-            // A null tag list is treated as empty. Tags, like buttons and links, are added to the
-            // service's collections without clearing them first.
+            // A null tag list is treated as empty. Tags, like buttons and links, replace those of an
+            // earlier installer in the service's collections.
             foreach (var item in data.tags ?? new List<string>())
             {
                 InstallatorService.Tags.Add(item);

@@ -14,7 +14,7 @@ namespace IxlaTo.Views;
 public partial class LocalizationsView : UserControl
 {
     public static readonly StyledProperty<string> SeachItemProperty =
-        AvaloniaProperty.Register<PluginCard, string>(nameof(SeachItem), defaultValue: "");
+        AvaloniaProperty.Register<LocalizationsView, string>(nameof(SeachItem), defaultValue: "");
 
     public LocalizationsView()
     {

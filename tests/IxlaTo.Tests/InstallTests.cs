@@ -68,7 +68,7 @@ public class InstallTests
     /// Writes an Installer.hook beside the program and starts the main window as App does; the
     /// returned action removes the hook and the standalone state from the shared service.
     /// </summary>
-    public static async Task<(MainWindowViewModel, MainWindow, Action)> StartStandalone()
+    public static async Task<(MainWindowViewModel, MainWindow, Action)> StartStandalone(string releaseDate = "2026-05-01")
     {
         TestHost.Services();
         // At a real start no page is bound to the service yet. Here the version boxes of earlier tests'
@@ -82,7 +82,7 @@ public class InstallTests
         {
             title = "Witcher Tales CZ instalátor", name = "Witcher Tales", title_read_me = "<p>Čeština pro Witcher Tales</p>",
             image_hero = "avares://IxlaTo/Assets/HeroImage.png", image_cover = "avares://IxlaTo/Assets/LocalizationCover.jpg",
-            data_file = Package("witcher_cz.zip"), version = "2.0", release_date = "2026-05-01",
+            data_file = Package("witcher_cz.zip"), version = "2.0", release_date = releaseDate,
             buttons = ["Web projektu|https://web.example/witcher"], links = ["https://forum.example/witcher"], tags = ["RPG", "CZ"],
             install_type = 2, size_mb = 1.5
         }));
@@ -131,6 +131,10 @@ public class InstallTests
         {
             end();
         }
+        // A hook without a release date still opens its page.
+        (main, window, end) = await StartStandalone(releaseDate: null);
+        end();
+        Assert.Equal(default, Service.SelectedProjectData.updated_at);
     }
 
     [AvaloniaFact]

@@ -67,6 +67,18 @@ public class PortalTests
             Statics.plugin_download_url = online;
             App.Settings.api_url = api;
         }
+        // Online, but the tenants request fails: the projects and the local card are still listed.
+        var tenants = System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "tenants.json");
+        System.IO.File.Move(tenants, tenants + ".off");
+        try
+        {
+            Assert.Equal(ManagerProjects, (await LoadedList()).LocalizationList.Select(p => p.name));
+        }
+        finally
+        {
+            System.IO.File.Move(tenants + ".off", tenants);
+        }
+        await LoadedList();
         // An answer that is not the JSON asked for gives null as well.
         Assert.Null(await new HttpService().Get<ManagerFaq>(TestHost.PortalUrl + "/"));
     }

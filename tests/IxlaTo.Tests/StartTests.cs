@@ -20,6 +20,7 @@ public class StartTests
         window.Show();
 
         var list = Assert.IsType<LocalizationsViewModel>(viewModel.CurrentPage);
+        Assert.Equal(("tester", "secret", true), (App.Settings.ws_username, App.Settings.ws_password, App.Settings.ws_isPrivate));
         await TestHost.WaitFor(() => window.GetVisualDescendants().OfType<PluginCard>().Any(c => (c.DataContext as Models.Project)?.name == "Local ZIP File"), "the Local ZIP File card");
         Assert.Single(window.GetVisualDescendants().OfType<DonationBlockView>());
 

@@ -51,7 +51,7 @@ public static class TestHost
             Statics.PrepareFolders();
             Directory.SetCurrentDirectory(Root);
             File.WriteAllText("settings.json", $$"""
-                { "api_url": "{{PortalUrl}}/api", "translations_url": "{{PortalUrl}}/", "version_url": "{{PortalUrl}}/manager/version.json", "qr_generator_url": "{{PortalUrl}}" }
+                { "api_url": "{{PortalUrl}}/api", "translations_url": "{{PortalUrl}}/", "version_url": "{{PortalUrl}}/manager/version.json", "qr_generator_url": "{{PortalUrl}}", "ws_username": "tester", "ws_password": "secret", "ws_isPrivate": true }
                 """);
             App.Settings.ReadSetting();
             var services = new ServiceCollection();
