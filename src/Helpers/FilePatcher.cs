@@ -103,7 +103,7 @@ namespace IxlaTo.Helpers
                 // A file written this way has no execute bit on Unix-like systems, so chmod +x runs,
                 // and is waited for, before the binary can be launched. It runs on every
                 // construction, even when the file already existed.
-                Process proc = Process.Start("chmod", new[] { "+x", patcherPath });
+                using Process proc = Process.Start("chmod", new[] { "+x", patcherPath });
                 proc.WaitForExit();
             }
 
@@ -111,17 +111,17 @@ namespace IxlaTo.Helpers
             {
                 // On macOS the binary goes under the user's application-data folder instead of
                 // Statics.download_temp_folder_root.
-                if (!File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\patcher.mac"))
+                if (!File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "patcher.mac")))
                 {
-                    File.WriteAllBytes(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\patcher.mac", Properties.Resources.xdelta3_mac);
-                    patcherPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\patcher.mac";
+                    File.WriteAllBytes(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "patcher.mac"), Properties.Resources.xdelta3_mac);
+                    patcherPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "patcher.mac");
                 }
                 else
                 {
-                    patcherPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\patcher.mac";
+                    patcherPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "patcher.mac");
                 }
 
-                Process proc = Process.Start("chmod", new[] { "+x", patcherPath });
+                using Process proc = Process.Start("chmod", new[] { "+x", patcherPath });
                 proc.WaitForExit();
             }
 
@@ -173,7 +173,7 @@ namespace IxlaTo.Helpers
                 activeCMD.EnableRaisingEvents = true;
                 var result = await RunProcessAsync(activeCMD).ConfigureAwait(false);
 
-                return (Status: (result == 0), Message: $"Soubor {outfile} byl úspěšně modifikován.");
+                return (Status: (result == 0), Message: result == 0 ? $"Soubor {outfile} byl úspěšně modifikován." : $"Soubor {outfile} nebyl modifikován, patcher skončil s kódem {result}.");
             }
         }
 

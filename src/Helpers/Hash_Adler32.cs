@@ -67,7 +67,7 @@ namespace IxlaTo.Helpers
             {
                 int blockSize = 4096;
                 byte[] bytes = new byte[blockSize];
-                FileStream fileStream = new FileStream(filename, FileMode.Open);
+                FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 uint a = 1;
                 int readCount;
                 while ((readCount = fileStream.Read(bytes, 0, blockSize)) > 0)

@@ -14,9 +14,9 @@ namespace IxlaTo.Helpers
     public class Hash_Crc16
     {
         /// <summary>
-        /// Static, so every Hash_Crc16 instance reads and writes the same table.
+        /// Each instance holds its own table, built from its own polynomial.
         /// </summary>
-        private static readonly ushort[] table = new ushort[256];
+        private readonly ushort[] table = new ushort[256];
         private ushort polynomial = 0xA001;
         private ushort initialvalue;
         private const int HashSize = 16;
@@ -102,7 +102,7 @@ namespace IxlaTo.Helpers
             {
                 int blockSize = 4096;
                 byte[] bytes = new byte[blockSize];
-                FileStream fileStream = new FileStream(filename, FileMode.Open);
+                FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 ushort crc = initialvalue;
                 int readCount;
                 while ((readCount = fileStream.Read(bytes, 0, blockSize)) > 0)
@@ -119,7 +119,7 @@ namespace IxlaTo.Helpers
 
     public class Hash_Crc16_CCIT
     {
-        private static readonly ushort[] table = new ushort[256];
+        private readonly ushort[] table = new ushort[256];
         /// <summary>
         /// 4129 is 0x1021. The table is built with the most significant bit first, which matches
         /// the left-shifting update below.
@@ -203,7 +203,7 @@ namespace IxlaTo.Helpers
             {
                 int blockSize = 4096;
                 byte[] bytes = new byte[blockSize];
-                FileStream fileStream = new FileStream(filename, FileMode.Open);
+                FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 ushort crc = initialvalue;
                 int readCount;
                 while ((readCount = fileStream.Read(bytes, 0, blockSize)) > 0)
@@ -219,7 +219,7 @@ namespace IxlaTo.Helpers
     }
     public class Hash_Crc32
     {
-        private static readonly uint[] table = new uint[256];
+        private readonly uint[] table = new uint[256];
         private uint polynomial = 0xEDB88320;
         private uint initialvalue = 0xFFFFFFFF;
         private const int HashSize = 32;
@@ -305,7 +305,7 @@ namespace IxlaTo.Helpers
             {
                 int blockSize = 4096;
                 byte[] bytes = new byte[blockSize];
-                FileStream fileStream = new FileStream(filename, FileMode.Open);
+                FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 // Between blocks, crc holds a finished (inverted) value. It starts as
                 // ~initialvalue, and each call receives ~crc, which undoes the inversion. So the
                 // first block starts from initialvalue itself, and after the last block crc is

@@ -44,28 +44,39 @@ namespace IxlaTo.Helpers
             }
 
             // ContentLength is null when the server sends no length, and progress is then never
-            // reported. The file opened next uses FileMode.Create, which replaces an existing file
-            // of that name.
+            // reported. The download goes to a .part file beside the destination, which replaces an
+            // existing file of that name only once it is complete; a broken or cancelled download
+            // removes it and leaves the earlier copy as it was.
             var totalBytes = response.Content.Headers.ContentLength;
+            string partPath = destinationPath + ".part";
 
-            using FileStream fileStream = new(destinationPath, FileMode.Create, FileAccess.Write, FileShare.None, 8192, true);
-
-            var buffer = new byte[8192];
-            long bytesRead = 0;
-            int bytesInBuffer;
-
-            while ((bytesInBuffer = await contentStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken)) > 0)
+            try
             {
-                await fileStream.WriteAsync(buffer, 0, bytesInBuffer, cancellationToken);
-                bytesRead += bytesInBuffer;
-                if (progress is not null && totalBytes.HasValue)
+                using FileStream fileStream = new(partPath, FileMode.Create, FileAccess.Write, FileShare.None, 8192, true);
+
+                var buffer = new byte[8192];
+                long bytesRead = 0;
+                int bytesInBuffer;
+
+                while ((bytesInBuffer = await contentStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken)) > 0)
                 {
-                    // For example, 4096 of 16384 bytes gives 25. Every chunk produces a report,
-                    // and the value reaches 100 only after the last chunk.
-                    var percent = ((double)bytesRead / totalBytes.Value) * 100;
-                    progress.Report((url, percent));
+                    await fileStream.WriteAsync(buffer, 0, bytesInBuffer, cancellationToken);
+                    bytesRead += bytesInBuffer;
+                    if (progress is not null && totalBytes.HasValue)
+                    {
+                        // For example, 4096 of 16384 bytes gives 25. Every chunk produces a report,
+                        // and the value reaches 100 only after the last chunk.
+                        var percent = ((double)bytesRead / totalBytes.Value) * 100;
+                        progress.Report((url, percent));
+                    }
                 }
             }
+            catch
+            {
+                File.Delete(partPath);
+                throw;
+            }
+            File.Move(partPath, destinationPath, true);
             return destinationPath;
         }
     }

@@ -222,6 +222,7 @@ public class PluginInstaller
                 }
             case TaskType.decopress_file_zip:
                 {
+                    if (Path.GetExtension(path_source) != ".zip") { return (LogLevel.ERROR, $"({task.priority}:{TaskType.decopress_file_zip.ToString().ToUpper()}) Soubor {task.source} nemá koncovku .zip a nemůže být rozbalen."); }
                     UnzipFiles(path_source, path_target, new Progress<(LogLevel, int, string)>());
                     return (LogLevel.INFO, $"({task.priority}:{TaskType.decopress_file_zip.ToString().ToUpper()}) Soubor {task.source} byla rozbalena do {task.target}.");
                 }
@@ -410,6 +411,7 @@ public class PluginInstaller
                 { 
                     return (LogLevel.ERROR, $"Soubor {file_path_original} neexistuje a nemůže být ignorován."); 
                 }
+                if (!Path.Exists(file_path_original)) { return (LogLevel.WARNING, $"Soubor {file_path_original} neexistuje, ale je volitelný, přeskakuji jej."); }
 
                 string file_patch_delta = Path.Combine(Statics.download_temp_unzip_folder, file.name + ".delta"); //path to delta file
                 string hash = await Statics.GetMD5HashFromFileAsync(file_path_original);  //get hash from original file
@@ -429,7 +431,7 @@ public class PluginInstaller
                 var result = await filePatcher.ApplyPatchAsync(orig_filename, file_patch_delta, file_path_original); //patch file
                 
                 if(result.Item1) { return (LogLevel.INFO, result.Item2); }
-                else { return (LogLevel.ERROR, result.Item2); }
+                else { File.Move(orig_filename, file_path_original, true); return (LogLevel.ERROR, result.Item2); }
             }
             else if (file.installType == InstallType.insert) 
             {
@@ -484,7 +486,7 @@ public class PluginInstaller
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                Process.Start("open", task.source);
+                Process.Start(new ProcessStartInfo(task.source, task.target) { UseShellExecute = true })?.Dispose();
                 return (LogLevel.INFO, $"Running: {task.source}");
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
@@ -547,7 +549,7 @@ public class PluginInstaller
         }
         return null;
     }
-    private async void UnzipFiles(string archiveFile, string extractPath, IProgress<(LogLevel, int, string)> InstalationProgress, CancellationToken cancellationToken = default)
+    private void UnzipFiles(string archiveFile, string extractPath, IProgress<(LogLevel, int, string)> InstalationProgress, CancellationToken cancellationToken = default)
     {
         if(Path.GetExtension(archiveFile) != ".zip") { InstalationProgress.Report((LogLevel.ERROR, 20, $"Stahnutý soubor nemá správnou koncovku! Jiný typ není podporován.")); return; }
         InstalationProgress.Report((LogLevel.INFO, 20, $"Začínám rozbalovaní archivu."));
@@ -567,6 +569,7 @@ public class PluginInstaller
 
             foreach (ZipArchiveEntry entry in archive.Entries)
             {
+                cancellationToken.ThrowIfCancellationRequested();
                 string destinationPath = Path.GetFullPath(Path.Combine(extractRoot, entry.FullName));
                 if (!destinationPath.StartsWith(extractRoot, StringComparison.Ordinal))
                 {

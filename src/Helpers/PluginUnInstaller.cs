@@ -129,6 +129,7 @@ namespace IxlaTo.Helpers
             switch (task.command)
             {
                 case TaskType.run_file:
+                    task.source = source;
                     return RunFile(task);
                 case TaskType.write_binary_bytes:
                     var data_bytes = Convert.FromHexString(task.extra);
@@ -158,6 +159,7 @@ namespace IxlaTo.Helpers
                     var data_wstring = task.extra;
                     return WriteBinary(source, task, int.Parse(task.target), data_wstring);
                 case TaskType.decopress_file_zip:
+                    if (Path.GetExtension(source) != ".zip") { return (LogLevel.ERROR, $"({task.priority}:{TaskType.decopress_file_zip.ToString().ToUpper()}) Soubor {task.source} nemá koncovku .zip a nemůže být rozbalen."); }
                     UnzipFiles(source, target, new Progress<(LogLevel, int, string)>());
                     return (LogLevel.INFO, $"({task.priority}:{TaskType.decopress_file_zip.ToString().ToUpper()}) Soubor {task.source} byl rozbalena do {task.target}.");
                 case TaskType.move_file:
@@ -394,6 +396,10 @@ namespace IxlaTo.Helpers
                     {
                         return (LogLevel.ERROR, "Soubor " + file_path_original + " neexistuje a nemůže být ignorován.");
                     }
+                    if (!Path.Exists(file_path_original))
+                    {
+                        return (LogLevel.WARNING, "Soubor " + file_path_original + " neexistuje, ale je volitelný, přeskakuji jej.");
+                    }
 
                     file_patch_delta = Path.Combine(Statics.download_temp_unzip_folder, file.name + ".delta");
 
@@ -430,6 +436,7 @@ namespace IxlaTo.Helpers
                     }
                     else
                     {
+                        File.Move(r_backup.NewFilename, file_path_original, overwrite: true);
                         return (LogLevel.ERROR, operation_result.Item2);
                     }
                 }
@@ -492,7 +499,7 @@ namespace IxlaTo.Helpers
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                Process.Start("open", task.source);
+                Process.Start(new ProcessStartInfo(task.source, task.target) { UseShellExecute = true })?.Dispose();
                 return (LogLevel.INFO, "Running: " + task.source);
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
@@ -597,7 +604,7 @@ namespace IxlaTo.Helpers
 
             return null;
         }
-        private async void UnzipFiles(string archiveFile, string extractPath, IProgress<(LogLevel, int, string)> InstalationProgress, CancellationToken cancellationToken = default)
+        private void UnzipFiles(string archiveFile, string extractPath, IProgress<(LogLevel, int, string)> InstalationProgress, CancellationToken cancellationToken = default)
         {
             if (Path.GetExtension(archiveFile) != ".zip")
             {
@@ -623,6 +630,7 @@ namespace IxlaTo.Helpers
 
                 foreach (var entry in archive.Entries)
                 {
+                    cancellationToken.ThrowIfCancellationRequested();
                     var destinationPath = Path.GetFullPath(Path.Combine(extractRoot, entry.FullName));
 
                     if (!destinationPath.StartsWith(extractRoot, StringComparison.Ordinal))

@@ -20,7 +20,7 @@ namespace IxlaTo.Tests;
 public class DonationTests
 {
     /// <summary>
-    /// Puts the browser, open and updater stand-ins of stubs/ where the program looks for them, as
+    /// Puts the browser, xdg-open and updater stand-ins of stubs/ where the program looks for them, as
     /// the README's start command does, and gives the file they record into.
     /// </summary>
     private static string StandIns()

@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using IxlaTo.Enums;
+using IxlaTo.Helpers;
 using IxlaTo.Models;
 using IxlaTo.Services;
 using IxlaTo.ViewModels;
@@ -13,6 +14,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -38,7 +40,35 @@ public class InstallTests
         return game;
     }
 
+    private sealed class CancelOnReport(CancellationTokenSource cancel) : IProgress<(string URL, double Percent)>
+    {
+        public void Report((string URL, double Percent) value) => cancel.Cancel();
+    }
+
     private static string Read(string game, string file) => File.ReadAllText(Path.Combine(game, file));
+
+    /// <summary>
+    /// A package of these instructions; a corrupt one holds data/text.txt with damaged compressed data.
+    /// </summary>
+    private static string Zip(string instructions, bool corrupt = false)
+    {
+        var package = Path.Combine(TestHost.Root, Path.GetRandomFileName() + ".zip");
+        using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
+        {
+            using (var writer = new StreamWriter(zip.CreateEntry("INSTALL_INSTRUCTIONS.json").Open()))
+                writer.Write(instructions);
+            if (corrupt)
+                using (var writer = new StreamWriter(zip.CreateEntry("data/text.txt").Open()))
+                    writer.Write("Ahoj, dobrodruhu!");
+        }
+        if (corrupt)
+        {
+            var bytes = File.ReadAllBytes(package);
+            bytes[System.Text.Encoding.ASCII.GetString(bytes).IndexOf("data/text.txt") + "data/text.txt".Length] = 0xFF;
+            File.WriteAllBytes(package, bytes);
+        }
+        return package;
+    }
 
     private static bool Logged(string text) => TestHost.Logged(text);
 
@@ -234,6 +264,20 @@ public class InstallTests
         await Press(hero => hero.DownloadAndSaveFileCommand.ExecuteAsync("True"), "Lokalizace byla stažena");
         Assert.Equal(File.ReadAllBytes(Package("witcher_cz.zip")), File.ReadAllBytes(saved));
         await TestHost.WaitFor(() => Service.InstallProgress == "Stahování.. (100%)", "the download's progress");
+        // A download broken off partway leaves the earlier copy as it was.
+        var big = Package("big.zip");
+        File.WriteAllBytes(big, new byte[1 << 20]);
+        try
+        {
+            using var cancel = new CancellationTokenSource();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => new PluginDownloader().DownloadFilesWithProgressAsync("packages/big.zip", "WitcherTales_1.1.zip", new CancelOnReport(cancel), cancel.Token));
+        }
+        finally
+        {
+            File.Delete(big);
+        }
+        Assert.Equal(File.ReadAllBytes(Package("witcher_cz.zip")), File.ReadAllBytes(saved));
+        Assert.Equal([saved], Directory.GetFiles(Statics.download_folder, "WitcherTales_1.1.zip*"));
 
         File.Delete(saved);
         Service.GameRoot = game;
@@ -272,10 +316,7 @@ public class InstallTests
     {
         var game = Directory.CreateTempSubdirectory("ixlato-game-").FullName;
         File.WriteAllBytes(Path.Combine(game, "data.bin"), new byte[16]);
-        var package = Path.Combine(game, "..", Path.GetFileName(game) + ".zip");
-        using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
-        using (var writer = new StreamWriter(zip.CreateEntry("INSTALL_INSTRUCTIONS.json").Open()))
-            writer.Write("""
+        var package = Zip("""
                 { "pre_tasks": [], "modd_files": [], "post_tasks": [
                   { "priority": 1, "command": "write_binary_int32", "source": "./data.bin", "target": "0", "extra": "258" },
                   { "priority": 2, "command": "write_binary_bytes", "source": "./data.bin", "target": "4", "extra": "CAFE" },
@@ -288,5 +329,74 @@ public class InstallTests
         await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
 
         Assert.Equal(new byte[] { 2, 1, 0, 0, 0xCA, 0xFE, (byte)'O', 0, (byte)'k', 0, 0, 0, 0, 0, 0, 0, 0xFF, 0xFF }, File.ReadAllBytes(Path.Combine(game, "data.bin")));
+    }
+
+    [AvaloniaFact]
+    public async Task TasksResolveFolderVariablesRunFilesAndOverwriteCopiesAndUninstallSkipsOptionalFilesAndRestoresAFailedPatch()
+    {
+        var game = GameCopy();
+        var run = Path.Combine(game, "run.sh");
+        File.WriteAllText(run, "#!/bin/sh\necho \"$@\" >> \"$(dirname \"$0\")/ran.txt\"\n");
+        File.SetUnixFileMode(run, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Directory.CreateDirectory(Path.Combine(game, "data_copy"));
+        File.WriteAllText(Path.Combine(game, "data_copy", "text.txt"), "old copy");
+        // The documents folder of a home of the test's own.
+        var home = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("ixlato-home-").FullName);
+        var documents = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Documents")).FullName;
+        try
+        {
+            await LocalZip(Zip("""
+                { "pre_tasks": [
+                  { "priority": 1, "command": "new_folder", "source": "{GAME_DIR}/made", "target": "", "extra": "" },
+                  { "priority": 2, "command": "new_folder", "source": "{MY_DOCUMENTS}/saves", "target": "", "extra": "" },
+                  { "priority": 3, "command": "copy_folder", "source": "./data", "target": "./data_copy", "extra": "" },
+                  { "priority": 4, "command": "run_file", "source": "./run.sh", "target": "installed", "extra": "" } ] }
+                """), game);
+            await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), Done);
+            Assert.True(Directory.Exists(Path.Combine(game, "made")));
+            Assert.True(Directory.Exists(Path.Combine(documents, "saves")));
+            Assert.Equal(Read(TestHost.Repo("stubs/sample-game"), "data/text.txt"), Read(game, "data_copy/text.txt"));
+            await TestHost.WaitFor(() => File.Exists(Path.Combine(game, "ran.txt")), "the installer's run_file");
+
+            // The uninstaller: its run_file, an optional file that is missing, and a patch without its delta.
+            Service.PathToZip = Zip("""
+                { "pre_tasks": [ { "priority": 1, "command": "run_file", "source": "./run.sh", "target": "uninstalled", "extra": "" } ],
+                  "modd_files": [
+                  { "name": "missing.bin", "priority": 1, "installType": "merge", "optional": true, "originalMD5": "", "modedMD5": "" },
+                  { "name": "game.bin", "priority": 2, "installType": "merge", "optional": false, "originalMD5": "caaffeae03654f7e6a7714a6105a21b0", "modedMD5": "" } ] }
+                """);
+            await Press(hero => hero.UnInstallPluginCommand.ExecuteAsync(null), "Instalace byla dokončena s 1 chybami");
+            Assert.Equal(Read(TestHost.Repo("stubs/sample-game"), "game.bin"), Read(game, "game.bin"));
+            Assert.False(File.Exists(Path.Combine(game, "game.bin.ORIG")));
+            await TestHost.WaitFor(() => Read(game, "ran.txt") == "installed\nuninstalled\n", "the uninstaller's run_file");
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task ACorruptPackageEndsTheInstallAndTheUninstallWithAnError()
+    {
+        var game = GameCopy();
+        await LocalZip(Zip("""{ "modd_files": [ { "name": "data/text.txt", "priority": 1, "installType": "replace" } ] }""", corrupt: true), game);
+
+        await Press(hero => hero.InstallPluginCommand.ExecuteAsync(null), "Instalace skončila chybou");
+        await Press(hero => hero.UnInstallPluginCommand.ExecuteAsync(null), "Odinstalace skončila chybou");
+        Assert.Equal(Read(TestHost.Repo("stubs/sample-game"), "data/text.txt"), Read(game, "data/text.txt"));
+    }
+
+    [Fact]
+    public void ChecksumsKeepTheirOwnPolynomialWhenAnotherIsBuilt()
+    {
+        var crc16 = new Hash_Crc16();
+        var ccitt = new Hash_Crc16_CCIT();
+        var crc32 = new Hash_Crc32();
+        _ = new Hash_Crc16(0x8408, 0);
+        _ = new Hash_Crc16_CCIT(0x8005, 0);
+        _ = new Hash_Crc32(0x82F63B78, 0xFFFFFFFF);
+        Assert.Equal(["BB3D", "29B1", "CBF43926"], [crc16.ComputeChecksum("123456789"), ccitt.ComputeChecksum("123456789"), crc32.ComputeChecksum("123456789")]);
     }
 }
