@@ -98,11 +98,12 @@ namespace IxlaTo.ViewModels
             }
 
             string content = data.title_read_me;
+            string readMeFile = Path.Combine(Statics.application_root, data.title_read_me);
             // The readme text is read from a file only when it starts with "./" and that path,
             // relative to the application root, exists. Otherwise the string itself is used as the readme.
-            if (data.title_read_me.StartsWith("./") && File.Exists(Path.Combine(Statics.application_root, data.title_read_me)))
+            if (data.title_read_me.StartsWith("./") && File.Exists(readMeFile))
             {
-                content = File.ReadAllText(Path.Combine(Statics.application_root, data.title_read_me));
+                content = File.ReadAllText(readMeFile);
             }
 
             //Selected project

@@ -8,6 +8,8 @@ using IxlaTo.Services;
 using IxlaTo.ViewModels;
 using IxlaTo.Views;
 using IxlaTo.Views.Controls;
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -68,15 +70,15 @@ public class PortalTests
             App.Settings.api_url = api;
         }
         // Online, but the tenants request fails: the projects and the local card are still listed.
-        var tenants = System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "tenants.json");
-        System.IO.File.Move(tenants, tenants + ".off");
+        var tenants = Path.Combine(AppContext.BaseDirectory, "data", "tenants.json");
+        File.Move(tenants, tenants + ".off");
         try
         {
             Assert.Equal(ManagerProjects, (await LoadedList()).LocalizationList.Select(p => p.name));
         }
         finally
         {
-            System.IO.File.Move(tenants + ".off", tenants);
+            File.Move(tenants + ".off", tenants);
         }
         await LoadedList();
         // An answer that is not the JSON asked for gives null as well.
