@@ -222,8 +222,7 @@ public class PluginInstaller
                 }
             case TaskType.decopress_file_zip:
                 {
-                    if (Path.GetExtension(path_source) != ".zip") { return (LogLevel.ERROR, $"({task.priority}:{TaskType.decopress_file_zip.ToString().ToUpper()}) Soubor {task.source} nemá koncovku .zip a nemůže být rozbalen."); }
-                    UnzipFiles(path_source, path_target, new Progress<(LogLevel, int, string)>());
+                    if (!UnzipFiles(path_source, path_target, new Progress<(LogLevel, int, string)>())) { return (LogLevel.ERROR, $"({task.priority}:{TaskType.decopress_file_zip.ToString().ToUpper()}) Soubor {task.source} nemá koncovku .zip a nemůže být rozbalen."); }
                     return (LogLevel.INFO, $"({task.priority}:{TaskType.decopress_file_zip.ToString().ToUpper()}) Soubor {task.source} byla rozbalena do {task.target}.");
                 }
             case TaskType.write_binary_bytes:
@@ -549,9 +548,9 @@ public class PluginInstaller
         }
         return null;
     }
-    private void UnzipFiles(string archiveFile, string extractPath, IProgress<(LogLevel, int, string)> InstalationProgress, CancellationToken cancellationToken = default)
+    private bool UnzipFiles(string archiveFile, string extractPath, IProgress<(LogLevel, int, string)> InstalationProgress, CancellationToken cancellationToken = default)
     {
-        if(Path.GetExtension(archiveFile) != ".zip") { InstalationProgress.Report((LogLevel.ERROR, 20, $"Stahnutý soubor nemá správnou koncovku! Jiný typ není podporován.")); return; }
+        if(Path.GetExtension(archiveFile) != ".zip") { InstalationProgress.Report((LogLevel.ERROR, 20, $"Stahnutý soubor nemá správnou koncovku! Jiný typ není podporován.")); return false; }
         InstalationProgress.Report((LogLevel.INFO, 20, $"Začínám rozbalovaní archivu."));
 
         using (ZipArchive archive = ZipFile.OpenRead(archiveFile))
@@ -604,5 +603,6 @@ public class PluginInstaller
             }
         }
         InstalationProgress.Report((LogLevel.INFO, 100, $"Rozbalovaní kompletní."));
+        return true;
     }
 }

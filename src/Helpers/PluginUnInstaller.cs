@@ -159,8 +159,7 @@ namespace IxlaTo.Helpers
                     var data_wstring = task.extra;
                     return WriteBinary(source, task, int.Parse(task.target), data_wstring);
                 case TaskType.decopress_file_zip:
-                    if (Path.GetExtension(source) != ".zip") { return (LogLevel.ERROR, $"({task.priority}:{TaskType.decopress_file_zip.ToString().ToUpper()}) Soubor {task.source} nemá koncovku .zip a nemůže být rozbalen."); }
-                    UnzipFiles(source, target, new Progress<(LogLevel, int, string)>());
+                    if (!UnzipFiles(source, target, new Progress<(LogLevel, int, string)>())) { return (LogLevel.ERROR, $"({task.priority}:{TaskType.decopress_file_zip.ToString().ToUpper()}) Soubor {task.source} nemá koncovku .zip a nemůže být rozbalen."); }
                     return (LogLevel.INFO, $"({task.priority}:{TaskType.decopress_file_zip.ToString().ToUpper()}) Soubor {task.source} byl rozbalena do {task.target}.");
                 case TaskType.move_file:
                     try
@@ -604,12 +603,12 @@ namespace IxlaTo.Helpers
 
             return null;
         }
-        private void UnzipFiles(string archiveFile, string extractPath, IProgress<(LogLevel, int, string)> InstalationProgress, CancellationToken cancellationToken = default)
+        private bool UnzipFiles(string archiveFile, string extractPath, IProgress<(LogLevel, int, string)> InstalationProgress, CancellationToken cancellationToken = default)
         {
             if (Path.GetExtension(archiveFile) != ".zip")
             {
                 InstalationProgress.Report((LogLevel.ERROR, 20, "Stahnutý soubor nemá správnou koncovku! Jiný typ není podporován."));
-                return;
+                return false;
             }
 
             InstalationProgress.Report((LogLevel.INFO, 20, "Začínám rozbalovaní archivu."));
@@ -666,6 +665,7 @@ namespace IxlaTo.Helpers
             }
 
             InstalationProgress.Report((LogLevel.INFO, 100, "Rozbalovaní kompletní."));
+            return true;
         }
     }
 }
