@@ -129,10 +129,10 @@ namespace IxlaTo.Helpers
 
         /// <summary>
         /// Runs the patcher in xdelta3 decode form: -d selects decoding, -s is followed by the
-        /// source file (filename), then come the delta file (pathfile) and the output file
+        /// source file (filename), then come the delta file (patchfile) and the output file
         /// (outfile). Status is true only when the process exits with code 0.
         /// </summary>
-        public async Task<(bool Status, string Message)> ApplyPatchAsync(string filename, string pathfile, string outfile)
+        public async Task<(bool Status, string Message)> ApplyPatchAsync(string filename, string patchfile, string outfile)
         {
             using (var activeCMD = new Process())
             {
@@ -156,7 +156,7 @@ namespace IxlaTo.Helpers
                     // A null path becomes an empty argument instead of being dropped, so the delta
                     // and output files keep their positions.
                     activeCMD.StartInfo.ArgumentList.Add(filename ?? "");
-                    activeCMD.StartInfo.ArgumentList.Add(pathfile ?? "");
+                    activeCMD.StartInfo.ArgumentList.Add(patchfile ?? "");
                     activeCMD.StartInfo.ArgumentList.Add(outfile ?? "");
                 }
                 else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux) || RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
@@ -165,7 +165,7 @@ namespace IxlaTo.Helpers
                     activeCMD.StartInfo.ArgumentList.Add("-d");
                     activeCMD.StartInfo.ArgumentList.Add("-s");
                     activeCMD.StartInfo.ArgumentList.Add(filename ?? "");
-                    activeCMD.StartInfo.ArgumentList.Add(pathfile ?? "");
+                    activeCMD.StartInfo.ArgumentList.Add(patchfile ?? "");
                     activeCMD.StartInfo.ArgumentList.Add(outfile ?? "");
                 }
 

@@ -81,8 +81,8 @@ public class PluginInstaller
         }
 
         string final_message = ERRORS > 0 ? $"Instalace byla dokončena s {ERRORS} chybami. Lokalizace nemusí fungovat správně.\nPřekontroluj si že instaluje opravdu na originální hru a bez modů." : $"Instalace byla dokončena bez chyb.";
-        LogLevel level_f = ERRORS > 0 ? LogLevel.WARNING : LogLevel.INFO;
-        InstalationProgress.Report((level_f, 100, final_message));
+        LogLevel final_level = ERRORS > 0 ? LogLevel.WARNING : LogLevel.INFO;
+        InstalationProgress.Report((final_level, 100, final_message));
         return (install_instructions.generals == null) ? "" : install_instructions.generals.show_readme_after_install ? ReadComment(zipFilename) : string.Empty ?? "";
     }
 

@@ -52,7 +52,7 @@ public partial class DonationBlockViewModel : ViewModelBase
     [RelayCommand]
     private void SupportGroup()
     {
-        var ms = App.MainWindow.DataContext as MainWindowViewModel;
-        ms?.NavigateToOthers("donation");
+        var model = App.MainWindow.DataContext as MainWindowViewModel;
+        model?.NavigateToOthers("donation");
     }
 }

@@ -254,7 +254,7 @@ public partial class LocalizationDetailsViewModel : ViewModelBase
     [RelayCommand]
     private async Task InstallPlugin() => await InstallatorService.InstallLocalization();
 
-    private async Task<(bool, string)> DownloadPluing() => await InstallatorService.DownloadLocalization();
+    private async Task<(bool, string)> DownloadPlugin() => await InstallatorService.DownloadLocalization();
 
 
     public async Task GetPluginData(Project project)

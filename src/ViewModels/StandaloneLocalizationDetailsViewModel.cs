@@ -82,8 +82,8 @@ namespace IxlaTo.ViewModels
                     // "B"). An entry without "|" throws when split[1] is read. The catch below
                     // then logs it and skips the remaining buttons and all links.
                     var split = item.Split("|");
-                    var m = new RefLinkButtons(split[0], split[1]);
-                    InstallatorService.RefButtons.Add(m);
+                    var button = new RefLinkButtons(split[0], split[1]);
+                    InstallatorService.RefButtons.Add(button);
                 }
 
                 foreach (var item in data.links)
@@ -123,7 +123,7 @@ namespace IxlaTo.ViewModels
             InstallatorService.PathToZip = Path.Combine(Statics.application_root, data.data_file);
 
             //Selected project data
-            var pr = new ProjectData()
+            var projectData = new ProjectData()
             {
                 id = 99999,
                 exe_name = "",
@@ -138,10 +138,7 @@ namespace IxlaTo.ViewModels
             {
                 InstallatorService.Tags.Add(item);
             }
-            ObservableCollection<ProjectData> idfk = new ObservableCollection<ProjectData>();
-            idfk.Add(pr);
-            // The collection holds only pr, so SelectedProjectData is always that object.
-            InstallatorService.SelectedProjectData = idfk?.FirstOrDefault();
+            InstallatorService.SelectedProjectData = projectData;
         }
 
         private void InitLog()

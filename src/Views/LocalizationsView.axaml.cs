@@ -13,8 +13,8 @@ namespace IxlaTo.Views;
 
 public partial class LocalizationsView : UserControl
 {
-    public static readonly StyledProperty<string> SeachItemProperty =
-        AvaloniaProperty.Register<LocalizationsView, string>(nameof(SeachItem), defaultValue: "");
+    public static readonly StyledProperty<string> SearchItemProperty =
+        AvaloniaProperty.Register<LocalizationsView, string>(nameof(SearchItem), defaultValue: "");
 
     public LocalizationsView()
     {
@@ -22,10 +22,10 @@ public partial class LocalizationsView : UserControl
         InitializeComponent();
     }
 
-    public string SeachItem
+    public string SearchItem
     {
-        get => GetValue(SeachItemProperty);
-        set => SetValue(SeachItemProperty, value);
+        get => GetValue(SearchItemProperty);
+        set => SetValue(SearchItemProperty, value);
     }
 
     /// <summary>

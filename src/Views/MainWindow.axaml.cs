@@ -11,7 +11,7 @@ public partial class MainWindow : Window
 {
     private Button closeButton;
     private Button minimizeButton;
-    private Button maximazeButton;
+    private Button maximizeButton;
 
     public MainWindow()
     {
@@ -19,11 +19,11 @@ public partial class MainWindow : Window
         // These names must match the x:Name values in the XAML, or the event wiring below fails;
         // the buttons exist on every platform, and only their row is hidden off Windows.
         minimizeButton = this.FindControl<Button>("MinimizeButton");
-        maximazeButton = this.FindControl<Button>("MaximazeButton");
+        maximizeButton = this.FindControl<Button>("MaximizeButton");
         closeButton = this.FindControl<Button>("CloseButton");
 
         minimizeButton.Click += MinimizeWindow;
-        maximazeButton.Click += MaximizeWindow;
+        maximizeButton.Click += MaximizeWindow;
         closeButton.Click += CloseWindow;
     }
 

@@ -35,10 +35,10 @@ namespace IxlaTo.ViewModels.Controls
         {
             // Requires a selected project with a name; the null-forgiving operators carry no
             // guard, so a missing selection or name throws here.
-            ReadMeMoreView readMeMoreViewView = new ReadMeMoreView(InstallatorService.SelectedProject!.name!, InstallatorService.SelectedProject.install_tutorial);
+            ReadMeMoreView readMeMoreView = new ReadMeMoreView(InstallatorService.SelectedProject!.name!, InstallatorService.SelectedProject.install_tutorial);
             // The dialog is modal over the main window, which must already be set, and the
             // command's task completes only after the dialog closes.
-            await readMeMoreViewView.ShowDialog(App.MainWindow!);
+            await readMeMoreView.ShowDialog(App.MainWindow!);
         }
 
         #endregion
