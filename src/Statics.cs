@@ -326,16 +326,13 @@ public static class Statics
 	public static long GetFreeSpaceonDrive(string driveIn)
 	{
 		DriveInfo[] drives = DriveInfo.GetDrives();
-		string drives_all = "{";
 		foreach (DriveInfo drive in drives)
 		{
 			if (driveIn.Equals(drive.Name, StringComparison.OrdinalIgnoreCase))
 			{
 				return drive.TotalFreeSpace;
 			}
-			drives_all += drive.Name + ",";
 		}
-		drives_all += "}";
 		return 0;
 	}
 

@@ -97,7 +97,7 @@ public static class UtilsBinary
 
 		for (int i = 0; i < pattern.Length - 1; ++i)
 		{
-			badCharacters[(int)pattern[i]] = pattern.Length - 1 - i;
+			badCharacters[pattern[i]] = pattern.Length - 1 - i;
 		}
 
 		return badCharacters;

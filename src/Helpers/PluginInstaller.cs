@@ -61,7 +61,7 @@ public class PluginInstaller
         {
             var resultExecuteCommand = await ExecuteCommand(item);
             ERRORS += (resultExecuteCommand.Item1 == LogLevel.ERROR) ? 1 : 0;
-            InstalationProgress.Report((resultExecuteCommand.Item1, 50,$"{resultExecuteCommand.Item2}"));
+            InstalationProgress.Report((resultExecuteCommand.Item1, 50, resultExecuteCommand.Item2));
         }
 
         InstalationProgress.Report((LogLevel.INFO, 47, $"Začínám zpracovávat ({install_instructions.modd_files.Count()}) Souborů."));
@@ -69,7 +69,7 @@ public class PluginInstaller
         {
             var resultExecuteCommand = await ProcessFile(item);
             ERRORS += (resultExecuteCommand.Item1 == LogLevel.ERROR) ? 1 : 0;
-            InstalationProgress.Report((resultExecuteCommand.Item1, 50, $"{resultExecuteCommand.Item2}"));
+            InstalationProgress.Report((resultExecuteCommand.Item1, 50, resultExecuteCommand.Item2));
         }
 
         InstalationProgress.Report((LogLevel.INFO, 48, $"Začínám zpracovávat ({install_instructions.post_tasks.Count()}) Post-Tasky."));
@@ -77,13 +77,13 @@ public class PluginInstaller
         {
             var resultExecuteCommand = await ExecuteCommand(item);
             ERRORS += (resultExecuteCommand.Item1 == LogLevel.ERROR) ? 1 : 0;
-            InstalationProgress.Report((resultExecuteCommand.Item1, 50, $"{resultExecuteCommand.Item2}"));
+            InstalationProgress.Report((resultExecuteCommand.Item1, 50, resultExecuteCommand.Item2));
         }
 
         string final_message = ERRORS > 0 ? $"Instalace byla dokončena s {ERRORS} chybami. Lokalizace nemusí fungovat správně.\nPřekontroluj si že instaluje opravdu na originální hru a bez modů." : $"Instalace byla dokončena bez chyb.";
         LogLevel final_level = ERRORS > 0 ? LogLevel.WARNING : LogLevel.INFO;
         InstalationProgress.Report((final_level, 100, final_message));
-        return (install_instructions.generals == null) ? "" : install_instructions.generals.show_readme_after_install ? ReadComment(zipFilename) : string.Empty ?? "";
+        return (install_instructions.generals == null) ? "" : install_instructions.generals.show_readme_after_install ? ReadComment(zipFilename) : string.Empty;
     }
 
     private async Task<(LogLevel, string)> ExecuteCommand(Modd_Task task) 
@@ -203,9 +203,8 @@ public class PluginInstaller
                 }
             case TaskType.search_binary:
                 {
-                    var hexString = Convert.FromHexString(task.extra);
-                    var read = await ReadBinary(path_source, task, 0, hexString);
-                    return read;
+                    var pattern = Convert.FromHexString(task.extra);
+                    return await ReadBinary(path_source, task, 0, pattern);
                 }
             case TaskType.run_file:
                 {
@@ -227,49 +226,40 @@ public class PluginInstaller
                 }
             case TaskType.write_binary_bytes:
                 {
-                    byte[] hexString = Convert.FromHexString(task.extra);
-                    var write = WriteBinary(path_source, task, hexString);
-                    return write;
+                    byte[] bytes = Convert.FromHexString(task.extra);
+                    return WriteBinary(path_source, task, bytes);
                 }
             case TaskType.write_binary_int16:
                 {
-                    var write = WriteBinary(path_source, task, short.Parse(task.extra));
-                    return write;
+                    return WriteBinary(path_source, task, short.Parse(task.extra));
                 }
             case TaskType.write_binary_int32:
                 {
-                    var write = WriteBinary(path_source, task, int.Parse(task.extra));
-                    return write;
+                    return WriteBinary(path_source, task, int.Parse(task.extra));
                 }
             case TaskType.write_binary_int64:
                 {
-                    var write = WriteBinary(path_source, task, long.Parse(task.extra));
-                    return write;
+                    return WriteBinary(path_source, task, long.Parse(task.extra));
                 }
             case TaskType.write_binary_uint16:
                 {
-                    var write = WriteBinary(path_source, task, ushort.Parse(task.extra));
-                    return write;
+                    return WriteBinary(path_source, task, ushort.Parse(task.extra));
                 }
             case TaskType.write_binary_uint32:
                 {
-                    var write = WriteBinary(path_source, task, uint.Parse(task.extra));
-                    return write;
+                    return WriteBinary(path_source, task, uint.Parse(task.extra));
                 }
             case TaskType.write_binary_uint64:
                 {
-                    var write = WriteBinary(path_source, task, ulong.Parse(task.extra));
-                    return write;
+                    return WriteBinary(path_source, task, ulong.Parse(task.extra));
                 }
             case TaskType.write_binary_string:
                 {
-                    var write = WriteBinary(path_source, task, task.extra);
-                    return write;
+                    return WriteBinary(path_source, task, task.extra);
                 }
             case TaskType.write_binary_wstring:
                 {
-                    var write = WriteBinary(path_source, task, task.extra);
-                    return write;
+                    return WriteBinary(path_source, task, task.extra);
                 }
             default: { return (LogLevel.WARNING, $"Tento Command ({task.priority}:{task.command}) není podporován."); }
         }
@@ -303,8 +293,8 @@ public class PluginInstaller
             else if (task.command == TaskType.write_binary_uint16) { w.WriteUInt16((ushort)value); }
             else if (task.command == TaskType.write_binary_uint32) { w.WriteUInt32((uint)value); }
             else if (task.command == TaskType.write_binary_uint64) { w.WriteUInt64((ulong)value); }
-            else if (task.command == TaskType.write_binary_string) { w.WriteString(((string)value)); }
-            else if (task.command == TaskType.write_binary_wstring) { w.WriteUnicodeString(((string)value)); }
+            else if (task.command == TaskType.write_binary_string) { w.WriteString((string)value); }
+            else if (task.command == TaskType.write_binary_wstring) { w.WriteUnicodeString((string)value); }
             w.Close();
             return (LogLevel.INFO, $"({task.priority}:{task.command.ToString().ToUpper()}) Do Soubor {file_source} bylo zapsáno {value}.");
         }
@@ -314,10 +304,8 @@ public class PluginInstaller
     {
         //async metoda která udela zalohu puvodniho souboru do doasneho pr.
         var filename_only = Path.GetFileName(filename);
-        var extension = Path.GetExtension(filename);
-        var file_without_extension = Path.GetFileNameWithoutExtension(filename);
 
-        var fsource = $"{filename}";
+        var fsource = filename;
         var ftarget = $"{filename}.ORIG";
 
         if (File.Exists(ftarget)) { return(LogLevel.ERROR, $"Soubor {ftarget} už existuje, nemůže být zálohován.", string.Empty); }
@@ -333,10 +321,8 @@ public class PluginInstaller
     {
         //async metoda která udela zalohu originálního nebo puvodniho souboru.
         var filename_only = Path.GetFileName(filename);
-        var extension = Path.GetExtension(filename);
-        var file_without_extension = Path.GetFileNameWithoutExtension(filename);
 
-        var fsource = $"{filename}";
+        var fsource = filename;
         var ftarget = $"{filename}.ORIG";
         var ftarget_dump = $"{filename}.IMPORT";
 
@@ -425,7 +411,7 @@ public class PluginInstaller
                 }
                 var (level, log, orig_filename) = await MakeBackupOriginalPatchedFile(file_path_original);   //Udelat zalohu originálního souboru
                 
-                if (level == LogLevel.ERROR) { return (LogLevel.ERROR, $"{log}"); }
+                if (level == LogLevel.ERROR) { return (LogLevel.ERROR, log); }
                 var filePatcher = new FilePatcher(); //instanciovat FilePatcher
                 var result = await filePatcher.ApplyPatchAsync(orig_filename, file_patch_delta, file_path_original); //patch file
                 
@@ -438,7 +424,7 @@ public class PluginInstaller
                 if (File.Exists(file_path_original)) 
                 {
                     var (level, log, orig_filename) = await MakeBackupOriginalReplacedInsertedFile(file_path_original);   //Udelat zalohu originálního souboru
-                    if (level == LogLevel.ERROR) { return (LogLevel.INFO, $"{log}"); }
+                    if (level == LogLevel.ERROR) { return (LogLevel.INFO, log); }
                     
                     string hash = await Statics.GetMD5HashFromFileAsync(file_path_original);  //get hash from original file
                     // Compare hash from original file, file_original.MD5  != file_patch.MD5 

@@ -118,7 +118,7 @@ namespace IxlaTo.Helpers
 
             if (task.source.Contains("{") && task.source.Contains("}"))
             {
-                source = source = Statics.NormalizePath(Statics.GetSpecialFolderPath(task.source));
+                source = Statics.NormalizePath(Statics.GetSpecialFolderPath(task.source));
             }
 
             if (task.target.Contains("{") && task.target.Contains("}"))
@@ -354,9 +354,6 @@ namespace IxlaTo.Helpers
         private async Task<(LogLevel LogLevel, string Message, string NewFilename)> MakeBackupOriginalFile(string filename)
         {
             var name = Path.GetFileName(filename);
-            var ext = Path.GetExtension(filename);
-            var name_without_extension = Path.GetFileNameWithoutExtension(filename);
-            var file_protected = filename;
             var file_backups = filename + ".ORIG";
 
             if (File.Exists(file_backups))
@@ -367,8 +364,8 @@ namespace IxlaTo.Helpers
             // Pokud origin soubor obsahuje extraFilename.mod.ext zálohujeme
             if (File.Exists(filename))
             {
-                File.Move(file_protected, file_backups, overwrite: true);
-                return (LogLevel.INFO, "Soubor " + name + " byl zálohován.", file_backups); ;
+                File.Move(filename, file_backups, overwrite: true);
+                return (LogLevel.INFO, "Soubor " + name + " byl zálohován.", file_backups);
             }
 
             return (LogLevel.ERROR, "N/A", "");
@@ -441,7 +438,7 @@ namespace IxlaTo.Helpers
                 }
                 else if (file.installType == InstallType.insert)
                 {
-                    file_patch_delta = Path.Combine(Statics.download_temp_unzip_folder, file.name); ;
+                    file_patch_delta = Path.Combine(Statics.download_temp_unzip_folder, file.name);
 
                     if (File.Exists(file_path_original))
                     {
@@ -465,7 +462,7 @@ namespace IxlaTo.Helpers
                 }
                 else if (file.installType == InstallType.replace)
                 {
-                    file_patch_delta = Path.Combine(Statics.download_temp_unzip_folder, file.name); ;
+                    file_patch_delta = Path.Combine(Statics.download_temp_unzip_folder, file.name);
 
                     File.Copy(file_patch_delta, file_path_original, overwrite: true);
 
@@ -535,8 +532,7 @@ namespace IxlaTo.Helpers
                             {
                                 using (var stream = new StreamReader(entry.Open()))
                                 {
-                                    string json = stream.ReadToEnd();
-                                    return json;
+                                    return stream.ReadToEnd();
                                 }
                             }
                         }
@@ -566,9 +562,7 @@ namespace IxlaTo.Helpers
                                 {
                                     string json = stream.ReadToEnd();
 
-                                    var install_struct = JsonSerializer.Deserialize<InstallStruct>(json);
-
-                                    return install_struct;
+                                    return JsonSerializer.Deserialize<InstallStruct>(json);
                                 }
                             }
                         }

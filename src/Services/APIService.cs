@@ -25,28 +25,25 @@ namespace IxlaTo.Services
 
         public async Task<ManagerFaq> GetFaqs()
         {
-            var response_ = await _httpService.Get<ManagerFaq>($"{baseUrl}/get-faqs");
-            return response_;
+            return await _httpService.Get<ManagerFaq>($"{baseUrl}/get-faqs");
         }
 
         public async Task<TenantData> TenantData(int tenant_id)
         {
-            var response_ = await _httpService.Get<TenantData>($"{baseUrl}/get-plugins-medias?tenant_id={tenant_id}");
-            return response_;
+            return await _httpService.Get<TenantData>($"{baseUrl}/get-plugins-medias?tenant_id={tenant_id}");
         }
 
         public async Task<List<TenantData>> Tenants()
         {
             // The tenants endpoint wraps its list in a data property, so only that list is
             // returned; a failed request gives an empty list.
-            var response_ = await _httpService.Get<Tenants>($"{baseUrl}/tenants");
-            return response_?.data ?? [];
+            var response = await _httpService.Get<Tenants>($"{baseUrl}/tenants");
+            return response?.data ?? [];
         }
 
         public async Task<List<ProjectData>> ProjectDatas(int gameId)
         {
-            var response_ = await _httpService.Get<List<ProjectData>>($"{baseUrl}/uploads?game_id={gameId}");
-            return response_;
+            return await _httpService.Get<List<ProjectData>>($"{baseUrl}/uploads?game_id={gameId}");
         }
 
         public async Task<List<Project>> Projects()
@@ -64,11 +61,11 @@ namespace IxlaTo.Services
 
                 for (var i = 2; i <= last_page + 1; i++)
                 {
-                    var response_ = await _httpService.Get<Projects>($"{baseUrl}/projects?page={i}");
+                    var pageResponse = await _httpService.Get<Projects>($"{baseUrl}/projects?page={i}");
                     // A page that comes back null is skipped, so the other pages are still
                     // collected.
-                    if(response_ != null)
-                        all_projects.AddRange(response_.data);
+                    if(pageResponse != null)
+                        all_projects.AddRange(pageResponse.data);
                 }
 
                 return all_projects;

@@ -14,7 +14,6 @@ using IxlaTo.Services;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace IxlaTo.ViewModels.Controls;
 
