@@ -80,7 +80,7 @@ public class AppSettings
 
 	public void ReadSetting()
 	{
-		string filename = Path.Combine("settings.json");
+		string filename = "settings.json";
 		if (File.Exists(filename))
 		{
 			AppSettings appsetting = JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(filename));
@@ -101,7 +101,7 @@ public class AppSettings
 
 	public void Save()
 	{
-		string filename = Path.Combine("settings.json");
+		string filename = "settings.json";
 		string appsetting = JsonSerializer.Serialize(this);
 		File.WriteAllText(filename, appsetting);
 	}

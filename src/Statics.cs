@@ -81,10 +81,10 @@ public static class Statics
 				IInstallatorService CurrentInstallator = Ioc.Default.GetRequiredService<IInstallatorService>();
 				return pathIn.Replace(variable_name_in, CurrentInstallator.GameRoot);
 			case "MY_APPLICATION_DATA_LOW":
-				string local_low_appdata_path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)) + "Low";
+				string local_low_appdata_path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "Low";
 				return pathIn.Replace(variable_name_in, local_low_appdata_path);
 			case "MY_APPLICATION_DATA_LOCAL":
-				string local_appdata_path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+				string local_appdata_path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 				return pathIn.Replace(variable_name_in, local_appdata_path);
 			case "MY_APPLICATION_DATA_ROAMING":
 				string roaming_appdata_path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);

@@ -187,7 +187,7 @@ namespace IxlaTo.Helpers
         {
             if (e != null && e.Data != null)
             {
-                if ((e.Data ?? "").Trim() != "")
+                if (e.Data.Trim() != "")
                 {
                     if (e.Data.ToLower().Contains("error") || e.Data.ToLower().Contains("fail"))
                     {
@@ -207,7 +207,7 @@ namespace IxlaTo.Helpers
         {
             if (e != null && e.Data != null)
             {
-                if ((e.Data ?? "").Trim() != "")
+                if (e.Data.Trim() != "")
                 {
                     if (e.Data.ToLower().Contains("error") || e.Data.ToLower().Contains("fail"))
                     {
